@@ -53,9 +53,11 @@ namespace LORVETRO.PGBL
             // The ciphertext length bounds the plaintext length because padding only ever adds
             // bytes, so one buffer of that size is enough.
             byte[] _plainTextBytes = new byte[_cipherTextBytes.Length];
-            // Only the bytes actually decrypted are turned back into text, so any padding left
-            // over in the buffer is dropped.
-            int _decryptedByteCount = _cryptoStream.Read(_plainTextBytes, 0, _plainTextBytes.Length);
+            // One Read may return only part of the text, so reading goes on until the stream ends;
+            // only the bytes actually decrypted are turned back into text.
+            int _decryptedByteCount = 0, _readCount;
+            while ((_readCount = _cryptoStream.Read(_plainTextBytes, _decryptedByteCount, _plainTextBytes.Length - _decryptedByteCount)) > 0)
+                _decryptedByteCount += _readCount;
             _memoryStream.Close();
             _cryptoStream.Close();
             return Encoding.UTF8.GetString(_plainTextBytes, 0, _decryptedByteCount);

@@ -5,7 +5,6 @@ using System.Data;
 using System.Web;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using LORVETRO.TradingBL;
-using LORVETRO.GenericDBManipulation;
 
 using LORVETRO.GenericBL;
 using System.Data.SqlClient;
