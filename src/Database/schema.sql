@@ -36,6 +36,41 @@ CREATE TABLE tbl_PGBankRequestResponse (
     PRIMARY KEY (sBankId, sTxnRefNo)
 );
 
+-- The bank connection services' state, kept by those services (PG).
+CREATE TABLE tbl_PGBankConnectionStatus (
+    sBankId VARCHAR(20) NOT NULL PRIMARY KEY,
+    bStatus TINYINT(1) NOT NULL,
+    sErrorDesc VARCHAR(200) NOT NULL DEFAULT '',
+    nMessageMode INT NOT NULL DEFAULT 1
+);
+
+-- Bulk fund-hold uploads: valid rows, error rows and each batch's summary (WebAdmin).
+CREATE TABLE tbl_AxisHoldUploadBulk (
+    nRecordNo INT NOT NULL,
+    sUserId VARCHAR(20) NOT NULL,
+    nAmount VARCHAR(11) NOT NULL,
+    sBatchId VARCHAR(30) NOT NULL
+);
+
+CREATE TABLE tbl_AxisHoldUploadError (
+    nRecordNo INT NOT NULL,
+    sUserId VARCHAR(500) NOT NULL,
+    nAmount VARCHAR(500) NOT NULL,
+    sBatchId VARCHAR(30) NOT NULL,
+    sErrorMsg VARCHAR(200) NOT NULL,
+    dLastUpdateTime DATETIME NOT NULL
+);
+
+CREATE TABLE tbl_WAAxisHoldUpload (
+    sBatchId VARCHAR(30) NOT NULL PRIMARY KEY,
+    nTotalCount INT NOT NULL,
+    nFailedCount INT NOT NULL,
+    dUpdatedTime DATETIME NOT NULL,
+    dUploadedTime DATETIME NOT NULL,
+    sEnteredBy VARCHAR(20) NOT NULL,
+    sStatus VARCHAR(20) NOT NULL
+);
+
 DELIMITER //
 
 CREATE PROCEDURE stp_GetUserDetails(IN p_sUserId VARCHAR(20), IN p_sGroupId VARCHAR(16))
@@ -60,6 +95,21 @@ BEGIN
         nBlockedAmount = p_nBlockedAmount, nAvailableBalance = p_nAvailableBalance,
         bResponseReceived = p_bResponseReceived, sResponseMsg = p_sResponseMsg, sEnteredBy = p_sEnteredBy,
         sHoldBatchId = IFNULL(p_sHoldBatchId, sHoldBatchId), dLastUpdateTime = NOW();
+END //
+
+CREATE PROCEDURE stp_PGBOBCheckTCPConnection(IN p_sBankId VARCHAR(20))
+BEGIN
+    SELECT bStatus, sErrorDesc, nMessageMode FROM tbl_PGBankConnectionStatus WHERE sBankId = p_sBankId;
+END //
+
+-- Inserts a batch's summary row, or updates it; the upload time stays that of the first call.
+CREATE PROCEDURE stp_WAUpdateAXISHoldUpload(IN p_sBatchId VARCHAR(30), IN p_nTotalCount INT, IN p_nFailedCount INT,
+    IN p_dUpdatedTime DATETIME, IN p_dUploadedTime DATETIME, IN p_sEnteredBy VARCHAR(20), IN p_sStatus VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_WAAxisHoldUpload (sBatchId, nTotalCount, nFailedCount, dUpdatedTime, dUploadedTime, sEnteredBy, sStatus)
+    VALUES (p_sBatchId, p_nTotalCount, p_nFailedCount, p_dUpdatedTime, p_dUploadedTime, p_sEnteredBy, p_sStatus)
+    ON DUPLICATE KEY UPDATE nTotalCount = p_nTotalCount, nFailedCount = p_nFailedCount, dUpdatedTime = p_dUpdatedTime,
+        sEnteredBy = p_sEnteredBy, sStatus = p_sStatus;
 END //
 
 DELIMITER ;
