@@ -71,6 +71,76 @@ CREATE TABLE tbl_WAAxisHoldUpload (
     sStatus VARCHAR(20) NOT NULL
 );
 
+-- Periodicities mapped to each product and exchange for each manager version, and the exchanges
+-- each user trades on (PG).
+CREATE TABLE tbl_PGProductPeriodicity (
+    nProductCode INT NOT NULL,
+    sManagerVersion VARCHAR(20) NOT NULL,
+    nPGPeriodicityId BIGINT NOT NULL,
+    PRIMARY KEY (nProductCode, sManagerVersion, nPGPeriodicityId)
+);
+
+CREATE TABLE tbl_PGExchangePeriodicity (
+    sExchange VARCHAR(10) NOT NULL,
+    sManagerVersion VARCHAR(20) NOT NULL,
+    nPGPeriodicityId BIGINT NOT NULL,
+    PRIMARY KEY (sExchange, sManagerVersion)
+);
+
+CREATE TABLE tbl_PGUserExchange (
+    sUserId VARCHAR(20) NOT NULL,
+    sExchange VARCHAR(10) NOT NULL,
+    PRIMARY KEY (sUserId, sExchange)
+);
+
+-- Fund allocation and withdrawal requests (PG and ODIN); the order manager sets bOMConfirmed
+-- once it has taken a request. Amounts are in hundredths.
+CREATE TABLE tbl_PGFundWithdrawalRequest (
+    nId INT AUTO_INCREMENT PRIMARY KEY,
+    nFromProduct INT NOT NULL,
+    nToProduct INT NOT NULL,
+    sUserId VARCHAR(20) NOT NULL,
+    nAmount DECIMAL(18, 2) NOT NULL,
+    sTxnRefNo VARCHAR(50) NOT NULL,
+    sEnteredBy VARCHAR(20) NOT NULL,
+    sGroupId VARCHAR(16) NOT NULL,
+    sStatus VARCHAR(20) NOT NULL DEFAULT 'PENDING',
+    nAdminUser INT NULL,
+    bOMConfirmed TINYINT(1) NOT NULL DEFAULT 0,
+    dRequestTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    dLastUpdateTime DATETIME NULL
+);
+
+-- Each user's balance of each product (PG and ODIN).
+CREATE TABLE tbl_PGProductBalance (
+    sUserId VARCHAR(20) NOT NULL,
+    nProductCode INT NOT NULL,
+    sGroupId VARCHAR(16) NOT NULL,
+    nAmount DECIMAL(18, 2) NOT NULL,
+    PRIMARY KEY (sUserId, nProductCode)
+);
+
+CREATE TABLE tbl_PGUniqueID (
+    nKey INT NOT NULL PRIMARY KEY,
+    nValue BIGINT NOT NULL
+);
+
+-- Requests whose confirmation from the order manager timed out (PG).
+CREATE TABLE tbl_PGOMSError (
+    nId INT AUTO_INCREMENT PRIMARY KEY,
+    sTxnRefNo VARCHAR(50) NOT NULL,
+    dErrorTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PGPrioritySettings (
+    sUserId VARCHAR(20) NOT NULL,
+    sGroupId VARCHAR(16) NOT NULL,
+    nProductCode INT NOT NULL,
+    nPriority INT NOT NULL,
+    sActive CHAR(1) NOT NULL DEFAULT 'Y',
+    PRIMARY KEY (sUserId, sGroupId, nProductCode)
+);
+
 DELIMITER //
 
 CREATE PROCEDURE stp_GetUserDetails(IN p_sUserId VARCHAR(20), IN p_sGroupId VARCHAR(16))
@@ -110,6 +180,109 @@ BEGIN
     VALUES (p_sBatchId, p_nTotalCount, p_nFailedCount, p_dUpdatedTime, p_dUploadedTime, p_sEnteredBy, p_sStatus)
     ON DUPLICATE KEY UPDATE nTotalCount = p_nTotalCount, nFailedCount = p_nFailedCount, dUpdatedTime = p_dUpdatedTime,
         sEnteredBy = p_sEnteredBy, sStatus = p_sStatus;
+END //
+
+CREATE PROCEDURE stp_GetManagerDealerID(IN p_sManagerIP VARCHAR(50))
+BEGIN
+    SELECT sDealerId FROM tbl_WAManager WHERE sManagerIP = p_sManagerIP;
+END //
+
+-- "0" means the manager is running.
+CREATE PROCEDURE stp_GetManagerStatus(IN p_sManagerIP VARCHAR(50))
+BEGIN
+    SELECT sStatus FROM tbl_WAManager WHERE sManagerIP = p_sManagerIP;
+END //
+
+CREATE PROCEDURE stp_GetMappedPeriodicity(IN p_nProductCode INT, IN p_sManagerVersion VARCHAR(20))
+BEGIN
+    SELECT nPGPeriodicityId FROM tbl_PGProductPeriodicity
+    WHERE nProductCode = p_nProductCode AND sManagerVersion = p_sManagerVersion
+    ORDER BY nPGPeriodicityId;
+END //
+
+CREATE PROCEDURE stp_GetAllExchangeCombinedPeriodicity(IN p_sUserId VARCHAR(20), IN p_sManagerVersion VARCHAR(20))
+BEGIN
+    SELECT BIT_OR(e.nPGPeriodicityId) FROM tbl_PGUserExchange u
+    JOIN tbl_PGExchangePeriodicity e ON e.sExchange = u.sExchange AND e.sManagerVersion = p_sManagerVersion
+    WHERE u.sUserId = p_sUserId;
+END //
+
+CREATE PROCEDURE stp_PGInsertFundWithdrawalRequest(IN p_nFromProduct INT, IN p_nToProduct INT, IN p_sUserId VARCHAR(20),
+    IN p_nAmount DECIMAL(18, 2), IN p_sTxnRefNo VARCHAR(50), IN p_sEnteredBy VARCHAR(20), IN p_sGroupId VARCHAR(16))
+BEGIN
+    INSERT INTO tbl_PGFundWithdrawalRequest (nFromProduct, nToProduct, sUserId, nAmount, sTxnRefNo, sEnteredBy, sGroupId)
+    VALUES (p_nFromProduct, p_nToProduct, p_sUserId, p_nAmount, p_sTxnRefNo, p_sEnteredBy, p_sGroupId);
+END //
+
+-- Moves the amount from the user's balance of one product to the other; the move type ('FA') and
+-- the reference are the caller's.
+CREATE PROCEDURE stp_PGMoveFunds(IN p_nFromProduct INT, IN p_nToProduct INT, IN p_sUserId VARCHAR(20),
+    IN p_nAmount DECIMAL(18, 2), IN p_sTxnRefNo VARCHAR(50), IN p_sMoveType VARCHAR(5), IN p_sEnteredBy VARCHAR(20),
+    IN p_sGroupId VARCHAR(16))
+BEGIN
+    INSERT INTO tbl_PGProductBalance (sUserId, nProductCode, sGroupId, nAmount) VALUES (p_sUserId, p_nFromProduct, p_sGroupId, -p_nAmount)
+    ON DUPLICATE KEY UPDATE nAmount = nAmount - p_nAmount;
+    INSERT INTO tbl_PGProductBalance (sUserId, nProductCode, sGroupId, nAmount) VALUES (p_sUserId, p_nToProduct, p_sGroupId, p_nAmount)
+    ON DUPLICATE KEY UPDATE nAmount = nAmount + p_nAmount;
+END //
+
+CREATE PROCEDURE stp_GetUniqueID(IN p_nKey INT)
+BEGIN
+    INSERT INTO tbl_PGUniqueID (nKey, nValue) VALUES (p_nKey, 1) ON DUPLICATE KEY UPDATE nValue = nValue + 1;
+    SELECT nValue FROM tbl_PGUniqueID WHERE nKey = p_nKey;
+END //
+
+-- "1" once the order manager has confirmed the request, else "0".
+CREATE PROCEDURE stp_GetPGTransactionId(IN p_sTxnRefNo VARCHAR(50))
+BEGIN
+    SELECT IF(EXISTS (SELECT 1 FROM tbl_PGFundWithdrawalRequest WHERE sTxnRefNo = p_sTxnRefNo AND bOMConfirmed = 1), '1', '0');
+END //
+
+CREATE PROCEDURE stp_InsertPGOMSError(IN p_sTxnRefNo VARCHAR(50))
+BEGIN
+    INSERT INTO tbl_PGOMSError (sTxnRefNo) VALUES (p_sTxnRefNo);
+END //
+
+-- The flag selects active ('Y', the default) or inactive settings; the group is optional.
+CREATE PROCEDURE stp_GetPGPrioritySettings(IN p_sUserId VARCHAR(20), IN p_sFlag CHAR(1), IN p_sGroupId VARCHAR(16))
+BEGIN
+    SELECT sUserId, sGroupId, nProductCode, nPriority, sActive FROM tbl_PGPrioritySettings
+    WHERE sUserId = p_sUserId AND sActive = IFNULL(p_sFlag, 'Y') AND (p_sGroupId IS NULL OR sGroupId = p_sGroupId)
+    ORDER BY sGroupId, nPriority;
+END //
+
+-- Dates are yyyyMMdd numbers; an empty group or status matches all, and an admin user with an
+-- empty client id sees every client's requests.
+CREATE PROCEDURE stp_PGGetFundsWithdrawalRequests(IN p_sClientId VARCHAR(20), IN p_sGroupId VARCHAR(16),
+    IN p_nFromDate BIGINT, IN p_nToDate BIGINT, IN p_sStatus VARCHAR(20), IN p_nAdminUser INT, IN p_nRecordCount INT)
+BEGIN
+    SELECT * FROM tbl_PGFundWithdrawalRequest
+    WHERE (sUserId = p_sClientId OR (p_nAdminUser = 1 AND IFNULL(p_sClientId, '') = ''))
+        AND (IFNULL(p_sGroupId, '') = '' OR sGroupId = p_sGroupId)
+        AND CAST(DATE_FORMAT(dRequestTime, '%Y%m%d') AS UNSIGNED) BETWEEN p_nFromDate AND p_nToDate
+        AND (IFNULL(p_sStatus, '') = '' OR sStatus = p_sStatus)
+    ORDER BY dRequestTime DESC, nId DESC
+    LIMIT p_nRecordCount;
+END //
+
+CREATE PROCEDURE stp_PGUpdateFundWithdrawalStatus(IN p_sClientId VARCHAR(20), IN p_sTxnRefNo VARCHAR(50),
+    IN p_sStatus VARCHAR(20), IN p_nAdminUser INT)
+BEGIN
+    UPDATE tbl_PGFundWithdrawalRequest SET sStatus = p_sStatus, nAdminUser = p_nAdminUser, dLastUpdateTime = NOW()
+    WHERE sUserId = p_sClientId AND sTxnRefNo = p_sTxnRefNo;
+END //
+
+CREATE PROCEDURE stp_PGDeleteFundAllocation(IN p_sTxnRefNo VARCHAR(50))
+BEGIN
+    DELETE FROM tbl_PGFundWithdrawalRequest WHERE sTxnRefNo = p_sTxnRefNo;
+END //
+
+-- Flag 'A' sums all the user's products, 'S' gives the one product; the group is optional.
+CREATE PROCEDURE stp_PGGetProductBalance(IN p_nProductCode INT, IN p_sUserId VARCHAR(20), IN p_sFlag CHAR(1), IN p_sGroupId VARCHAR(16))
+BEGIN
+    SELECT IFNULL(SUM(nAmount), 0) AS nAmount FROM tbl_PGProductBalance
+    WHERE sUserId = p_sUserId AND (p_sFlag = 'A' OR nProductCode = p_nProductCode)
+        AND (p_sGroupId IS NULL OR sGroupId = p_sGroupId);
 END //
 
 DELIMITER ;

@@ -296,6 +296,7 @@ namespace LORVETRO.PGBL.PGRMS
                     strFlag = "S";
 
 
+                strQuery = "stp_PGGetProductBalance";
                 return Convert.ToDouble(odinDB.ExecuteDataSet(strQuery, iProductCode, strUserId, strFlag).Tables[0].Rows[0]["nAmount"].ToString());
             }
             catch (Exception e)
@@ -322,6 +323,7 @@ namespace LORVETRO.PGBL.PGRMS
                     strFlag = "S";
 
 
+                strQuery = "stp_PGGetProductBalance";
                 return Convert.ToDouble(odinDB.ExecuteDataSet(strQuery, iProductCode, strUserId, strFlag, strGroupId).Tables[0].Rows[0]["nAmount"].ToString());
             }
             catch (Exception e)
