@@ -141,6 +141,43 @@ CREATE TABLE tbl_PGPrioritySettings (
     PRIMARY KEY (sUserId, sGroupId, nProductCode)
 );
 
+-- Pledge and unpledge requests, one row per ISIN, written by the pledge pages when a request is
+-- made; the depository's reply is stored on them (WebAdmin).
+CREATE TABLE tbl_WAPledgeRequest (
+    nId INT AUTO_INCREMENT PRIMARY KEY,
+    ReqId VARCHAR(50) NOT NULL,
+    UserId VARCHAR(20) NOT NULL,
+    GroupId VARCHAR(16) NOT NULL,
+    UserCode VARCHAR(20) NOT NULL DEFAULT '',
+    ManagerIP VARCHAR(50) NOT NULL,
+    ISIN VARCHAR(12) NOT NULL,
+    ISINName VARCHAR(100) NOT NULL DEFAULT '',
+    BeneficiaryAccountNumber VARCHAR(20) NOT NULL DEFAULT '',
+    CollateralPrice DECIMAL(18, 2) NOT NULL DEFAULT 0,
+    HairCutPercentage DECIMAL(5, 2) NOT NULL DEFAULT 0,
+    DPQtyToPledge INT NOT NULL DEFAULT 0,
+    PoolQtyToPledge INT NOT NULL DEFAULT 0,
+    TransactionType VARCHAR(20) NOT NULL DEFAULT 'PLEDGE',
+    BORequestorID VARCHAR(50) NOT NULL DEFAULT '',
+    Channel VARCHAR(20) NOT NULL DEFAULT '',
+    ClientID VARCHAR(20) NOT NULL DEFAULT '',
+    ClientDPID VARCHAR(20) NOT NULL DEFAULT '',
+    Depository VARCHAR(10) NOT NULL,
+    dtExecutionTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    BrokerOrderNo VARCHAR(50) NULL,
+    NSDLCDSLReferenceNo VARCHAR(50) NULL,
+    ConfirmationStatus VARCHAR(10) NULL,
+    ResError VARCHAR(50) NULL,
+    ResErrMsg VARCHAR(500) NULL,
+    ISINPSN VARCHAR(50) NULL,
+    ISINStatus VARCHAR(20) NULL,
+    ReferenceNo VARCHAR(50) NULL,
+    nQty INT NULL,
+    sRemarks VARCHAR(500) NULL,
+    sStatus VARCHAR(20) NULL,
+    dResponseTime DATETIME NULL
+);
+
 DELIMITER //
 
 CREATE PROCEDURE stp_GetUserDetails(IN p_sUserId VARCHAR(20), IN p_sGroupId VARCHAR(16))
@@ -283,6 +320,38 @@ BEGIN
     SELECT IFNULL(SUM(nAmount), 0) AS nAmount FROM tbl_PGProductBalance
     WHERE sUserId = p_sUserId AND (p_sFlag = 'A' OR nProductCode = p_nProductCode)
         AND (p_sGroupId IS NULL OR sGroupId = p_sGroupId);
+END //
+
+-- Stores a depository's reply on the rows of the request: mode 'Add' for a pledge reply, 'Update'
+-- for an inquiry reply, which keeps the broker order number and reference already stored. Each
+-- detail of the records/detail XML gives its ISIN's PSN, status, reference and remark. Returns
+-- the request's rows.
+CREATE PROCEDURE stp_WAInsertAndUpdatePledgeResp(IN p_sMode VARCHAR(10), IN p_nId INT, IN p_sReqId VARCHAR(50),
+    IN p_sBrokerOrderNo VARCHAR(50), IN p_sResId VARCHAR(50), IN p_sResStatus VARCHAR(20), IN p_sResError VARCHAR(50),
+    IN p_sResErrMsg VARCHAR(500), IN p_sIsinXml TEXT, IN p_sDepository VARCHAR(10))
+BEGIN
+    DECLARE v_nDetail INT DEFAULT 1;
+    DECLARE v_sPath VARCHAR(50);
+    UPDATE tbl_WAPledgeRequest SET
+        BrokerOrderNo = IF(p_sMode = 'Add', p_sBrokerOrderNo, BrokerOrderNo),
+        NSDLCDSLReferenceNo = IF(p_sMode = 'Add', p_sResId, NSDLCDSLReferenceNo),
+        ConfirmationStatus = IF(p_sResStatus IN ('Success', '0'), 'Success', 'Failure'),
+        ResError = p_sResError, ResErrMsg = p_sResErrMsg, Depository = IFNULL(p_sDepository, Depository),
+        dResponseTime = NOW()
+    WHERE ReqId = p_sReqId;
+    WHILE v_nDetail <= IFNULL(ExtractValue(p_sIsinXml, 'count(/records/detail)'), 0) DO
+        SET v_sPath = CONCAT('/records/detail[', v_nDetail, ']/@');
+        UPDATE tbl_WAPledgeRequest SET
+            ISINPSN = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'IsinPSN')),
+            ISINStatus = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'IsinPSNStatus')),
+            sStatus = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'ReqStatus')),
+            nQty = NULLIF(ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'Qty')), ''),
+            ReferenceNo = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'TxnRefNo')),
+            sRemarks = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'ErrorMsg'))
+        WHERE ReqId = p_sReqId AND ISIN = ExtractValue(p_sIsinXml, CONCAT(v_sPath, 'ISIN'));
+        SET v_nDetail = v_nDetail + 1;
+    END WHILE;
+    SELECT * FROM tbl_WAPledgeRequest WHERE ReqId = p_sReqId ORDER BY nId;
 END //
 
 DELIMITER ;

@@ -4,8 +4,11 @@ using System.Configuration;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using MySqlConnector;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -92,6 +95,45 @@ namespace PGBL.Tests
         public static string Text(byte[] arrMessage, int iOffset, int iLength)
         {
             return Encoding.ASCII.GetString(arrMessage, iOffset, iLength).TrimEnd('\0');
+        }
+    }
+
+    /// <summary>
+    /// Listens at the pledge callback URL of the settings for one post and answers it.
+    /// </summary>
+    internal sealed class Callback : IDisposable
+    {
+        private readonly HttpListener objListener = new HttpListener();
+        private readonly Task<string> tskPost;
+
+        public Callback()
+        {
+            objListener.Prefixes.Add(ConfigurationManager.AppSettings["PLEDGE_POST_RESPONSE_URL"]);
+            objListener.Start();
+            tskPost = Receive();
+        }
+
+        private async Task<string> Receive()
+        {
+            HttpListenerContext context = await objListener.GetContextAsync();
+            string strBody = new StreamReader(context.Request.InputStream).ReadToEnd();
+            context.Response.Close();
+            return strBody;
+        }
+
+        /// <summary>
+        /// The JSON of the post's Response field.
+        /// </summary>
+        public JObject Posted()
+        {
+            Assert.True(tskPost.Wait(10000), "nothing was posted to the callback");
+            Assert.StartsWith("Response=", tskPost.Result);
+            return JObject.Parse(tskPost.Result.Substring("Response=".Length));
+        }
+
+        public void Dispose()
+        {
+            objListener.Close();
         }
     }
 }

@@ -537,7 +537,7 @@ namespace LORVETRO.PGBL.PledgeProcess
             catch (Exception ex)
             {
                 // On any failure the caller gets an empty string, not a partial list of records.
-                doc.InnerXml = string.Empty;
+                doc = new XmlDocument();
                 ErrorLog.WriteLog("CommonMethods.cs", "PledgeInquiryDtlsXML", GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
             }
 
@@ -688,11 +688,12 @@ namespace LORVETRO.PGBL.PledgeProcess
                     request.ContentLength = data.Length;
                     request.AllowAutoRedirect = true;
 
-                    // Only the request body is written. The response is never read, so a rejection
-                    // by the callback goes unnoticed here.
+                    // The request goes out when its response is asked for; the response body is
+                    // not read, and a rejection by the callback is only logged.
                     Stream stream = request.GetRequestStream();
                     stream.Write(data, 0, data.Length);
                     stream.Close();
+                    request.GetResponse().Close();
                 }
             }
             catch (Exception ex)
