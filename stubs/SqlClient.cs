@@ -183,7 +183,7 @@ namespace System.Data.SqlClient
     }
 
     /// <summary>
-    /// Inserts each row's mapped columns as parameters, BatchSize rows to a transaction.
+    /// Inserts each row's mapped columns as parameters, one row at a time; BatchSize is kept as set.
     /// </summary>
     public class SqlBulkCopy
     {
@@ -210,24 +210,16 @@ namespace System.Data.SqlClient
             using (MySqlConnection connection = new MySqlConnection(strConnectionString))
             {
                 connection.Open();
-                int iBatch = BatchSize > 0 ? BatchSize : table.Rows.Count;
-                for (int iStart = 0; iStart < table.Rows.Count; iStart += iBatch)
+                foreach (DataRow row in table.Rows)
                 {
-                    using (MySqlTransaction transaction = connection.BeginTransaction())
+                    using (MySqlCommand command = new MySqlCommand(strInsert, connection))
                     {
-                        foreach (DataRow row in table.Rows.Cast<DataRow>().Skip(iStart).Take(iBatch))
+                        command.CommandTimeout = BulkCopyTimeout;
+                        for (int i = 0; i < lstMappings.Count; i++)
                         {
-                            using (MySqlCommand command = new MySqlCommand(strInsert, connection, transaction))
-                            {
-                                command.CommandTimeout = BulkCopyTimeout;
-                                for (int i = 0; i < lstMappings.Count; i++)
-                                {
-                                    command.Parameters.AddWithValue("@c" + i, row[lstMappings[i].Key]);
-                                }
-                                command.ExecuteNonQuery();
-                            }
+                            command.Parameters.AddWithValue("@c" + i, row[lstMappings[i].Key]);
                         }
-                        transaction.Commit();
+                        command.ExecuteNonQuery();
                     }
                 }
             }
