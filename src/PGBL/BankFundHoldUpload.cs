@@ -128,7 +128,7 @@ namespace LORVETRO.PGBL
                                         bError = true;
                                         strError = string.Format("Record No {0} : Amount should have max 2 decimals", (PeriodicityCounter + 1));
                                     }
-                                    else if (Convert.ToInt32(Amount) <= 0)
+                                    else if (Amount <= 0)
                                     {
                                         bError = true;
                                         strError = string.Format("Record No {0} : Amount should be greater than zero", (PeriodicityCounter + 1));

@@ -24,7 +24,7 @@ namespace PGBL.Tests
             Queues.Clear(strQueue);
             Db.Exec(Db.PG, "REPLACE INTO tbl_PGBankConnectionStatus (sBankId, bStatus, sErrorDesc, nMessageMode) VALUES ('AXISHOLD', 1, '', 1)");
             string strFile = WriteUpload("U001,12.25", "ABCDEFGHIJKLMNOPQRSTU,100", "U003,abc", "U004,123456789012",
-                "U005,12.255", "U006,0", "U007,1,2", "", "U009,12.5");
+                "U005,12.255", "U006,0", "U007,1,2", "", "U009,12.5", "U010,0.4", "U011,9999999999");
 
             GenericResponse oResponse = BankFundHoldUpload.HoldRequest(strFile, "U", "EQ", "AXIS");
 
@@ -36,7 +36,7 @@ namespace PGBL.Tests
             Assert.StartsWith("PGADMIN_", strBatchId);
 
             DataTable dtValid = Db.Query(Db.WebAdmin, "SELECT nRecordNo, sUserId, nAmount FROM tbl_AxisHoldUploadBulk WHERE sBatchId = @0 ORDER BY nRecordNo", strBatchId);
-            Assert.Equal(new[] { "1 U001 12.25", "9 U009 12.5" }, dtValid.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
+            Assert.Equal(new[] { "1 U001 12.25", "9 U009 12.5", "10 U010 0.4", "11 U011 9999999999" }, dtValid.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
 
             DataTable dtErrors = Db.Query(Db.WebAdmin, "SELECT nRecordNo, nAmount, sErrorMsg FROM tbl_AxisHoldUploadError WHERE sBatchId = @0 ORDER BY nRecordNo", strBatchId);
             Assert.Equal(new[]
@@ -50,7 +50,7 @@ namespace PGBL.Tests
             }, dtErrors.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1] + " " + r[2]));
 
             DataRow drSummary = Db.Query(Db.WebAdmin, "SELECT * FROM tbl_WAAxisHoldUpload WHERE sBatchId = @0", strBatchId).Rows[0];
-            Assert.Equal(9, drSummary["nTotalCount"]);
+            Assert.Equal(11, drSummary["nTotalCount"]);
             Assert.Equal(6, drSummary["nFailedCount"]);
             Assert.Equal("PENDING", drSummary["sStatus"]);
         }
