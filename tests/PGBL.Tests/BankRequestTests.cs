@@ -52,6 +52,7 @@ namespace PGBL.Tests
             bool bSent = new AXISPGRequest().SendDataToAXISAndUpdatedinDBreturn("AXIS", Db.UniqueRef("AX"), "AXUSR1", "HO", 4, "91234567890", 10, 0, false, "H", "ADMIN", "HB01");
 
             Assert.False(bSent);
+            Assert.False(new AXISPGRequest().SendDataToAXISAndUpdatedinDB("AXIS", Db.UniqueRef("AX"), "AXUSR1", "HO", 4, "91234567890", 10, 0, false, "H", "ADMIN"));
             Assert.Empty(Queues.Read(strQueue));
         }
 
@@ -62,7 +63,7 @@ namespace PGBL.Tests
             Queues.Clear(strQueue);
             string strTxn = Db.UniqueRef("BB");
 
-            new BOBPGRequest().SendDataToBOBAndUpdatedinDB("BOB", strTxn, "BOBUSR1", "HO", 3, "55501234", 250, 1000, true, "R", "ADMIN");
+            Assert.True(new BOBPGRequest().SendDataToBOBAndUpdatedinDB("BOB", strTxn, "BOBUSR1", "HO", 3, "55501234", 250, 1000, true, "R", "ADMIN"));
 
             DataRow drRow = Db.Query(Db.PG, "SELECT * FROM tbl_PGBankRequestResponse WHERE sBankId = 'BOB' AND sTxnRefNo = @0", strTxn).Rows[0];
             Assert.Equal(3, drRow["nRequestType"]);
@@ -73,6 +74,16 @@ namespace PGBL.Tests
             Assert.Equal(PGConfigManager.PG_BOB_FUND_RELEASE_REQUEST_ID, Queues.Text(arrMsg, 0, 10));
             Assert.Equal("0000000000000250", Queues.Text(arrMsg, 50, 20));
             Assert.Equal("R", Queues.Text(arrMsg, 110, 10));
+        }
+
+        [Fact]
+        public void BobUnknownRequestTypeReturnsFalseAndQueuesNothing()
+        {
+            string strQueue = PGConfigManager.PG_BOB_WRITE_QUEUEPATH;
+            Queues.Clear(strQueue);
+
+            Assert.False(new BOBPGRequest().SendDataToBOBAndUpdatedinDB("BOB", Db.UniqueRef("BB"), "BOBUSR1", "HO", 4, "55501234", 10, 0, false, "H", "ADMIN"));
+            Assert.Empty(Queues.Read(strQueue));
         }
     }
 }

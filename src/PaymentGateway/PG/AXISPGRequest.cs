@@ -87,9 +87,9 @@ namespace LORVETRO.PaymentGateway.PG
 
         /// <summary>
         /// The database row is written before the message is queued, so a queue failure still
-        /// leaves the request recorded; every exception is logged and never rethrown.
+        /// leaves the request recorded; every exception is logged and reported as false.
         /// </summary>
-        public void SendDataToAXISAndUpdatedinDB(string strBankId, string strTxnRefNo, string strUserId, string strGroupId
+        public bool SendDataToAXISAndUpdatedinDB(string strBankId, string strTxnRefNo, string strUserId, string strGroupId
                             , int intRequestType, string strAccountNo, double dblBlockedAmt, double dblAvailBalance
                             , bool bRespReceived, string strHoldReleaseFlag, string strEnteredBy, string strProductCode = "")
         {
@@ -132,15 +132,17 @@ namespace LORVETRO.PaymentGateway.PG
                 pPGStruct.HoldReleaseFlag = strHoldReleaseFlag;
                 pPGStruct.ProductCode = strProductCode;
                 qwSendData.WriteMessage(GenerateBytes(pPGStruct));
+                return true;
             }
             catch (Exception e)
             {
                 ErrorLog.WriteLog("AXISPGRequest.cs", "SendDataToAXISAndUpdatedinDB", e.ToString());
+                return false;
             }
         }
         /// <summary>
         /// Same steps as SendDataToAXISAndUpdatedinDB, plus a hold batch id passed to the stored
-        /// procedure; it returns false on any exception without logging it.
+        /// procedure; it logs any exception and returns false.
         /// </summary>
         public bool SendDataToAXISAndUpdatedinDBreturn(string strBankId, string strTxnRefNo, string strUserId, string strGroupId
                            , int intRequestType, string strAccountNo, double dblBlockedAmt, double dblAvailBalance
@@ -182,9 +184,10 @@ namespace LORVETRO.PaymentGateway.PG
                 // without throwing.
                 qwSendData.WriteMessage(GenerateBytes(pPGStruct));
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 bstatus = false;
+                ErrorLog.WriteLog("AXISPGRequest.cs", "SendDataToAXISAndUpdatedinDBreturn", e.ToString());
             }
             return bstatus;
         }

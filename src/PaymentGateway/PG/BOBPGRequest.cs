@@ -77,10 +77,10 @@ namespace LORVETRO.PaymentGateway.PG
         }
 
         /// <summary>
-        /// The database row is written before the message is queued, and every exception is logged
-        /// and swallowed, so the caller never learns of a failure.
+        /// The database row is written before the message is queued. Every exception is logged and
+        /// reported as false; true means both the row and the message went through.
         /// </summary>
-        public void SendDataToBOBAndUpdatedinDB(string strBankId, string strTxnRefNo, string strUserId, string strGroupId
+        public bool SendDataToBOBAndUpdatedinDB(string strBankId, string strTxnRefNo, string strUserId, string strGroupId
                             , int intRequestType, string strAccountNo, double dblBlockedAmt, double dblAvailBalance
                             , bool bRespReceived, string strHoldReleaseFlag, string strEnteredBy)
         {
@@ -117,10 +117,12 @@ namespace LORVETRO.PaymentGateway.PG
                 pPGStruct.AccountNo = strAccountNo;
                 pPGStruct.HoldReleaseFlag = strHoldReleaseFlag;
                 qwSendData.WriteMessage(GenerateBytes(pPGStruct));
+                return true;
             }
             catch (Exception e)
             {
                 ErrorLog.WriteLog("BOBPGRequest.cs", "SendDataToBOBAndUpdatedinDB", e.ToString());
+                return false;
             }
         }
 
