@@ -133,6 +133,36 @@ namespace PGBL.Tests
         }
 
         [Fact]
+        public void WithdrawalThatFailsIsReportedAndLeavesNoRequest()
+        {
+            string strQueue = @".\private$\omfwusr3";
+            User objUser = NewUser("FWUSR3", strQueue, "10.0.0.5", true);
+            SetBalance("FWUSR3", 2, 1000);
+            string strFailedMove = Db.UniqueRef("FW");
+            string strUnsent = Db.UniqueRef("FW");
+            clsPGFundAllocation objAllocation = new clsPGFundAllocation();
+
+            Assert.Equal("N", objAllocation.FundWithdrawal(objUser, strFailedMove, Db.ODIN, Db.PG, Db.WebAdmin, "2", "", 3));
+            Assert.Equal(new object[] { 1000m }, Balances(Db.PG, "FWUSR3"));
+
+            // The manager's queue can't be written: a file stands where its folder would be.
+            System.IO.File.WriteAllText(Queues.Folder(strQueue), "");
+            try
+            {
+                Assert.Equal("N", objAllocation.FundWithdrawal(objUser, strUnsent, Db.ODIN, Db.PG, Db.WebAdmin, "1", "2", 7.5));
+            }
+            finally
+            {
+                System.IO.File.Delete(Queues.Folder(strQueue));
+            }
+            foreach (string strTxn in new[] { strFailedMove, strUnsent })
+            {
+                Assert.Empty(Requests(Db.PG, strTxn).Rows);
+                Assert.Empty(Requests(Db.ODIN, strTxn).Rows);
+            }
+        }
+
+        [Fact]
         public void CheckResponseWaitsForTheManagersConfirmationAndRecordsATimeout()
         {
             string strConfirmed = Db.UniqueRef("CR");

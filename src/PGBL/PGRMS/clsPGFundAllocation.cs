@@ -336,8 +336,8 @@ namespace LORVETRO.PGBL.PGRMS
         /// <summary>
         /// Records a withdrawal request in both the PG and ODIN databases, then either notifies the
         /// order manager (equity, product "1") or moves the funds directly (any other product). It
-        /// returns "Y" when the outer block completes and "N" only when the outer block throws.
-        /// Errors caught by the inner catch are logged and rolled back, but still end in "Y".
+        /// returns "Y" when every step went through. Errors caught by the inner catch are logged,
+        /// rolled back and rethrown, so they end in "N", as does a message that can't be queued.
         /// </summary>
         public string FundWithdrawal(User objUser, string strTxnRefNo, string strOdinConnection, string strPGConnection, string strWAConnection, string strFromProductCode, string strToProductCode, double dblAmount)
         {
@@ -408,15 +408,16 @@ namespace LORVETRO.PGBL.PGRMS
                         // receive identical request rows.
                         PrepareCommand(objODINCommand, strOMQuery, arrInsertParams);
                         objODINCommand.ExecuteNonQuery();
-                        // Both transactions are committed before the queue message is sent. A
-                        // queue failure therefore leaves the request rows in place, and the
-                        // boolean result of SendDataToOMS is not checked.
+                        // Both transactions are committed only after the queue message is sent. A
+                        // queue failure throws, so the catch below rolls the request rows back.
+                        ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 12: Before sending data to OMS");
+                        if (!SendDataToOMS(objUser))
+                        {
+                            throw new Exception("The withdrawal request could not be sent to the order manager.");
+                        }
+                        ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 13: After sending data to OMS");
                         objODINTrans.Commit();
                         objTran.Commit();
-
-                        ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 12: Before sending data to OMS");
-                        SendDataToOMS(objUser);
-                        ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 13: After sending data to OMS");
 
                     }
 
@@ -474,7 +475,7 @@ namespace LORVETRO.PGBL.PGRMS
                     // turns that into "N".
                     objODINTrans.Rollback();
                     objTran.Rollback();
-
+                    throw;
                 }
                 finally
                 {
@@ -495,8 +496,7 @@ namespace LORVETRO.PGBL.PGRMS
                     ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 15: Finally - " + strReturn);
                 }
 
-                // This line is reached whenever the inner try/catch/finally does not rethrow,
-                // including after an inner rollback.
+                // This line is reached only when the inner block completed without an error.
                 strReturn = "Y";
             }
             catch (Exception e)
