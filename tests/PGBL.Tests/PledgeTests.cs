@@ -16,7 +16,7 @@ namespace PGBL.Tests
         // The test settings hold this key encrypted, as PLEDGE_CDSL_ENCDECR_KEY.
         private const string CDSL_KEY = "CDSLTestKey2026";
         // Offsets in a quantity-update message of a manager version outside the integrated list.
-        private const int ISIN_AT = 138, COLL_QTY_AT = 176, COLL_PRICE_AT = 180, UNPLEDGE_REF_AT = 1214, PLEDGE_QTY_AT = 1236;
+        private const int ISIN_AT = 138, COLL_QTY_AT = 176, COLL_PRICE_AT = 180, HAIRCUT_AT = 188, UNPLEDGE_REF_AT = 1214, PLEDGE_QTY_AT = 1236;
 
         private static string NewUser(string strUserId)
         {
@@ -129,6 +129,7 @@ namespace PGBL.Tests
         {
             string strQueue = NewUser("NSUSR1");
             string strReqId = AddRequest("NSDL", "PLEDGE", "NSUSR1", "INE003A01013");
+            Db.Exec(Db.WebAdmin, "UPDATE tbl_WAPledgeRequest SET HairCutPercentage = 12.5 WHERE ReqId = @0", strReqId);
 
             ProcessPledgeResponse.ProcessResponse("NSDL", strReqId, null, NsdlReply("00", "INE003A01013"));
 
@@ -140,6 +141,7 @@ namespace PGBL.Tests
             Assert.Equal("INE003A01013", Queues.Text(arrMsg, ISIN_AT, 14));
             Assert.Equal(0, BitConverter.ToInt32(arrMsg, COLL_QTY_AT));
             Assert.Equal(12550.0, BitConverter.ToDouble(arrMsg, COLL_PRICE_AT));
+            Assert.Equal(1250, BitConverter.ToInt32(arrMsg, HAIRCUT_AT));
             Assert.Equal(5, BitConverter.ToInt32(arrMsg, PLEDGE_QTY_AT));
         }
 
@@ -230,6 +232,22 @@ namespace PGBL.Tests
         }
 
         [Fact]
+        public void QuantityUpdateWithAFieldLeftUnsetSendsNothing()
+        {
+            string strQueue = @".\private$\omqtyunset";
+            Queues.Clear(strQueue);
+            PledgeQtyUpdation objUpdate = new PledgeQtyUpdation
+            {
+                ManagerId = "OMQ", MsgCode = 30317, ErrorCode = 23, TimeStamp1 = "PGNK", InitiatorCode = "9", InitiatorId = "Q1",
+                DealerCode = "UC1", DealerId = "Q1", GroupId = "HO", ISIN = "INE008A01018", BenificiaryId = "1201", ErrorString = "",
+                IsDPCollAppend = true, DPNewPledgelQty = 1, PledgedQty = 1
+            };
+
+            Assert.False(objUpdate.SendDataToOMS(strQueue, "10.0.0.2"));
+            Assert.Empty(Queues.Read(strQueue));
+        }
+
+        [Fact]
         public void SampleMessageGoesToTheTestUsersQueueAndDealerIdComesFromTheManager()
         {
             string strQueue = NewUser("TSTUSR1");
@@ -245,11 +263,12 @@ namespace PGBL.Tests
         {
             string strQueue = NewUser("APUSR1");
             DataTable dtDetails = Table("UserId,GroupId,ISINPSN,ISINStatus,ManagerIP,UserCode,ISIN,BeneficiaryAccountNumber,nCollateralPrice_New,HairCutPercentage,DPQtyToPledge,PoolQtyToPledge",
-                new object[] { "APUSR1", "HO", "PSN1", "A", "OMAPUSR1", "UC1", "INE009A01019", "1201", 99.5, 10, "6", "0" });
+                new object[] { "APUSR1", "HO", "PSN1", "A", "OMAPUSR1", "UC1", "INE009A01019", "1201", 99.5, 12.5, "6", "0" });
 
             Assert.True(ProcessPledgeResponse.updatePledgeQuantityForAPI(dtDetails));
             byte[] arrMsg = Assert.Single(Queues.Read(strQueue));
             Assert.Equal(9950.0, BitConverter.ToDouble(arrMsg, COLL_PRICE_AT));
+            Assert.Equal(1250, BitConverter.ToInt32(arrMsg, HAIRCUT_AT));
             Assert.Equal(6, BitConverter.ToInt32(arrMsg, PLEDGE_QTY_AT));
 
             Queues.Clear(strQueue);
@@ -263,7 +282,7 @@ namespace PGBL.Tests
         {
             DataTable dtResult = Table("BORequestorID,Channel,ClientID,ClientDPID,Depository,dtExecutionTime,NSDLCDSLReferenceNo,TransactionType,ISIN,nQty,ReferenceNo,sRemarks,sStatus,ISINName",
                 new object[] { "BOREQ1", "API", "CL1", "12081600", "NSDL", "2026-12-01 10:00:00", "NTR9", "UNPLEDGE", "INE010A01010", 4, "R1", "", "Success", "SCRIPA" },
-                new object[] { "BOREQ2", "WEB", "CL2", "0", "CDSL", "", "", "", "INE011A01011", 2, "R2", "rejected", "Failure", "SCRIPB" });
+                new object[] { "BOREQ2", "WEB", "CL2", "0", "CDSL", "", "", "", "INE011A01011", 2, "R2", "rejected & 100% + 1", "Failure", "SCRIPB" });
 
             using (Callback objCallback = new Callback())
             {
@@ -272,7 +291,7 @@ namespace PGBL.Tests
                 JObject objPosted = objCallback.Posted();
                 Assert.Equal(new[] { "UNPLEDGE", "NSDL", "NTR9", "BOREQ1", "CL1", "12081600", "API" },
                     new[] { "TransactionType", "Depository", "NSDLCDSLReferenceNo", "BORequestorID", "ClientId", "ClientDPID", "Channel" }.Select(k => (string)objPosted[k]));
-                Assert.Equal(new[] { "R1|SCRIPA|INE010A01010|4|Success|", "R2|SCRIPB|INE011A01011|2|Failure|rejected" },
+                Assert.Equal(new[] { "R1|SCRIPA|INE010A01010|4|Success|", "R2|SCRIPB|INE011A01011|2|Failure|rejected & 100% + 1" },
                     objPosted["ScripDetails"].Select(d => string.Join("|", ((JObject)d).Properties().Select(p => (string)p.Value))));
             }
         }

@@ -122,13 +122,13 @@ namespace PGBL.Tests
         }
 
         /// <summary>
-        /// The JSON of the post's Response field.
+        /// The JSON of the post's Response form field.
         /// </summary>
         public JObject Posted()
         {
             Assert.True(tskPost.Wait(10000), "nothing was posted to the callback");
             Assert.StartsWith("Response=", tskPost.Result);
-            return JObject.Parse(tskPost.Result.Substring("Response=".Length));
+            return JObject.Parse(System.Web.HttpUtility.ParseQueryString(tskPost.Result)["Response"]);
         }
 
         public void Dispose()

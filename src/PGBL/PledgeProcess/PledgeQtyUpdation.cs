@@ -63,9 +63,8 @@ namespace LORVETRO.PGBL.PledgeProcess
         /// <summary>
         /// Writes between one and four messages to the queue at strQueuePath, depending on the
         /// flags. A negative PledgedQty takes precedence: it sends one unpledge message and ignores
-        /// all four flags. Returns false only if creating the writer, building a message or writing
-        /// to the queue throws. A message built with an internal error is still sent, and the
-        /// method returns true.
+        /// all four flags. Returns false if creating the writer, building a message or writing to
+        /// the queue throws; a message that fails to build is not sent.
         /// </summary>
         public bool SendDataToOMS(string strQueuePath, string strManagerVersion)
         {
@@ -126,8 +125,7 @@ namespace LORVETRO.PGBL.PledgeProcess
         /// 1198-byte inner block bOldData. Integers and doubles are written with BitConverter, so
         /// byte order is the machine's, little-endian on .NET Framework on x86/x64. Strings are
         /// ASCII, so any non-ASCII character becomes '?'. If any step throws, the error is logged
-        /// and the buffer is still returned as far as it was filled, or all zeros. It is never null
-        /// once allocated.
+        /// and rethrown, so no partly filled buffer is sent.
         /// </summary>
         private byte[] GenerateDPBytes(string strReplace, int iCollateralQty, int iPledgeQty, string strManagerVersion)
         {
@@ -168,7 +166,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // Encoding.ASCII.GetBytes throws on a null string. Only Indicator starts as "", so
                 // ManagerId, AlphaChar, TimeStamp1, DealerCode, DealerId, GroupId, ISIN,
                 // BenificiaryId, InitiatorId and ErrorString must all be set first. Otherwise the
-                // catch returns an unfilled buffer.
+                // message is not built and SendDataToOMS returns false.
                 byte[] bDAManagerId = System.Text.Encoding.ASCII.GetBytes(ManagerId);//15                
                 // strReplace must parse as an integer. SendDataToOMS passes "0", "1", "3" or "4".
                 byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strErrorPosition));
@@ -279,6 +277,7 @@ namespace LORVETRO.PGBL.PledgeProcess
             catch (Exception ex)
             {
                 ErrorLog.WriteLog("PledgeQtyUpdation.cs", "GenerateDPBytes", GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
+                throw;
             }
 
             return bData;

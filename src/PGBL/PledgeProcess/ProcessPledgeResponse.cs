@@ -208,7 +208,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                     for (int i = 0; i < dtPledgeResponseDetails.Rows.Count; i++)
                     {
                         //Actual PSN of PSN(ISIN) -and updating PSN(ISIN) for proper identification in updatepledgequantity method
-                        dtPledgeResponseDetails.Rows[i]["ISINPSN"] = dsPledgeResponseDetails.Tables[0].Rows[i]["ISIN"];
+                        dtPledgeResponseDetails.Rows[i]["ISINPSN"] = dtPledgeResponseDetails.Rows[i]["ISIN"];
                         if (dtPledgeResponseDetails.Rows[i]["ISINStatus"].ToString().ToUpper() == "SUCCESS")
                         {
                             // updatePledgeQuantity only sends rows whose ISINStatus is "A", so a
@@ -260,7 +260,7 @@ namespace LORVETRO.PGBL.PledgeProcess
 
                 Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING, true);
                 //To know how request was made, whether it was normal pledge or margin/passive; It will accordingly difference and fetch quantity from request
-                DataSet dsPledgeResponseDetails = db.ExecuteDataSet("stp_WAInsertAndUpdatePledgeResp", "Update", 0, objInquiry.reqid, "", "", objInquiry.reqstatus, objInquiry.reserror, objInquiry.reserrmsg, PledgedDetails);
+                DataSet dsPledgeResponseDetails = db.ExecuteDataSet("stp_WAInsertAndUpdatePledgeResp", "Update", 0, objInquiry.reqid, "", "", objInquiry.reqstatus, objInquiry.reserror, objInquiry.reserrmsg, PledgedDetails, strDepository);
 
                 // This path expects the procedure to return at least one table. Otherwise the
                 // indexing throws, and the exception is only logged.
@@ -319,10 +319,9 @@ namespace LORVETRO.PGBL.PledgeProcess
                         pledgedObj.ISIN = Convert.ToString(dtClientDetails.Rows[i]["ISIN"]);
                         pledgedObj.BenificiaryId = Convert.ToString(dtClientDetails.Rows[i]["BeneficiaryAccountNumber"]);
                         // The price is scaled by 100 before sending, so 125.50 goes as 12550. The
-                        // haircut is truncated to an integer first and then scaled, so 20 becomes
-                        // 2000.
+                        // haircut is scaled first and then made an integer, so 12.5 becomes 1250.
                         pledgedObj.CollateralPrice = Convert.ToDouble(dtClientDetails.Rows[i]["CollateralPrice"]) * 100;
-                        pledgedObj.HairCutPercent = Convert.ToInt32(dtClientDetails.Rows[i]["HairCutPercentage"]) * 100;
+                        pledgedObj.HairCutPercent = Convert.ToInt32(Convert.ToDouble(dtClientDetails.Rows[i]["HairCutPercentage"]) * 100);
                         pledgedObj.ErrorCode1 = 0;
                         pledgedObj.ErrorString = "";
 
@@ -409,7 +408,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                             ErrorLog.WriteLog("ProcessPledgeResponse.cs", "updatePledgeQuantityForAPI: ", "dtDetails.Rows[i][nCollateralPrice_New] return dbnull vlue");
                         }
                         
-                        pledgedObj.HairCutPercent = Convert.ToInt32(dtClientDetails.Rows[i]["HairCutPercentage"]) * 100;
+                        pledgedObj.HairCutPercent = Convert.ToInt32(Convert.ToDouble(dtClientDetails.Rows[i]["HairCutPercentage"]) * 100);
                         pledgedObj.ErrorCode1 = 0;
                         pledgedObj.ErrorString = "";
 
@@ -679,9 +678,9 @@ namespace LORVETRO.PGBL.PledgeProcess
                     request.ContentType = "application/x-www-form-urlencoded";
                     request.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; SV1; CK={CVxk71YSfgiE6+6P6ftT7lWzblrdvMbRqavYf/6OcMIH8wfE6iK7TNkcwFAsxeChX7qRAlQhvPWso3KI6Jthvnvls9scl+OnAEhsgv+tuvs=}; .NET CLR 1.1.4322; .NET CLR 2.0.50727)";
 
-                    // The JSON is sent as a single form field named Response, without URL
-                    // encoding.
-                    var postData = "Response=" + JsonConvert.SerializeObject(payload);
+                    // The JSON is sent as a single form field named Response, URL-encoded as the
+                    // content type requires.
+                    var postData = "Response=" + WebUtility.UrlEncode(JsonConvert.SerializeObject(payload));
                     ErrorLog.WriteLog("ProcessPledgeResponse.cs", "RESPONSE TO URL: ", postData.ToString());
                     var data = Encoding.UTF8.GetBytes(postData.ToString());
 
@@ -690,9 +689,11 @@ namespace LORVETRO.PGBL.PledgeProcess
 
                     // The request goes out when its response is asked for; the response body is
                     // not read, and a rejection by the callback is only logged.
-                    Stream stream = request.GetRequestStream();
-                    stream.Write(data, 0, data.Length);
-                    stream.Close();
+                    using (Stream stream = request.GetRequestStream())
+                    {
+                        stream.Write(data, 0, data.Length);
+                        stream.Close();
+                    }
                     request.GetResponse().Close();
                 }
             }
