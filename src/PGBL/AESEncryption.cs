@@ -45,11 +45,13 @@ namespace LORVETRO.PGBL
             byte[] _cipherTextBytes = Convert.FromBase64String(cipherText);
             PasswordDeriveBytes _password = new PasswordDeriveBytes(passPhrase, _saltValueBytes, hashAlgorithm, passwordIterations);
             byte[] _keyBytes = _password.GetBytes(keySize / 8);
-            RijndaelManaged _symmetricKey = new RijndaelManaged();
+            using RijndaelManaged _symmetricKey = new RijndaelManaged();
             _symmetricKey.Mode = CipherMode.CBC;
-            ICryptoTransform _decryptor = _symmetricKey.CreateDecryptor(_keyBytes, _initVectorBytes);
-            MemoryStream _memoryStream = new MemoryStream(_cipherTextBytes);
-            CryptoStream _cryptoStream = new CryptoStream(_memoryStream, _decryptor, CryptoStreamMode.Read);
+            using ICryptoTransform _decryptor = _symmetricKey.CreateDecryptor(_keyBytes, _initVectorBytes);
+            // The using declarations release the streams and the cipher also when a wrong key makes
+            // Read throw.
+            using MemoryStream _memoryStream = new MemoryStream(_cipherTextBytes);
+            using CryptoStream _cryptoStream = new CryptoStream(_memoryStream, _decryptor, CryptoStreamMode.Read);
             // The ciphertext length bounds the plaintext length because padding only ever adds
             // bytes, so one buffer of that size is enough.
             byte[] _plainTextBytes = new byte[_cipherTextBytes.Length];
