@@ -44,16 +44,19 @@ namespace PGBL.Tests
         }
 
         [Fact]
-        public void AxisUnknownRequestTypeReturnsFalseAndQueuesNothing()
+        public void UnknownRequestTypeReturnsFalseAndQueuesNothing()
         {
             string strQueue = PGConfigManager.PG_AXIS_WRITE_QUEUEPATH;
             Queues.Clear(strQueue);
+            Queues.Clear(PGConfigManager.PG_BOB_WRITE_QUEUEPATH);
 
             bool bSent = new AXISPGRequest().SendDataToAXISAndUpdatedinDBreturn("AXIS", Db.UniqueRef("AX"), "AXUSR1", "HO", 4, "91234567890", 10, 0, false, "H", "ADMIN", "HB01");
 
             Assert.False(bSent);
             Assert.False(new AXISPGRequest().SendDataToAXISAndUpdatedinDB("AXIS", Db.UniqueRef("AX"), "AXUSR1", "HO", 4, "91234567890", 10, 0, false, "H", "ADMIN"));
+            Assert.False(new BOBPGRequest().SendDataToBOBAndUpdatedinDB("BOB", Db.UniqueRef("BB"), "BOBUSR1", "HO", 4, "55501234", 10, 0, false, "H", "ADMIN"));
             Assert.Empty(Queues.Read(strQueue));
+            Assert.Empty(Queues.Read(PGConfigManager.PG_BOB_WRITE_QUEUEPATH));
         }
 
         [Fact]
@@ -74,16 +77,6 @@ namespace PGBL.Tests
             Assert.Equal(PGConfigManager.PG_BOB_FUND_RELEASE_REQUEST_ID, Queues.Text(arrMsg, 0, 10));
             Assert.Equal("0000000000000250", Queues.Text(arrMsg, 50, 20));
             Assert.Equal("R", Queues.Text(arrMsg, 110, 10));
-        }
-
-        [Fact]
-        public void BobUnknownRequestTypeReturnsFalseAndQueuesNothing()
-        {
-            string strQueue = PGConfigManager.PG_BOB_WRITE_QUEUEPATH;
-            Queues.Clear(strQueue);
-
-            Assert.False(new BOBPGRequest().SendDataToBOBAndUpdatedinDB("BOB", Db.UniqueRef("BB"), "BOBUSR1", "HO", 4, "55501234", 10, 0, false, "H", "ADMIN"));
-            Assert.Empty(Queues.Read(strQueue));
         }
     }
 }

@@ -692,7 +692,6 @@ namespace LORVETRO.PGBL.PledgeProcess
                     using (Stream stream = request.GetRequestStream())
                     {
                         stream.Write(data, 0, data.Length);
-                        stream.Close();
                     }
                     request.GetResponse().Close();
                 }
