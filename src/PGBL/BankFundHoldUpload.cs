@@ -22,10 +22,7 @@ namespace LORVETRO.PGBL
     {
         private string PGConnString = LORVETRO.GenericBL.GenericConfigManager.PG_CONN_STRING;
         private string WEBADMINConnString = LORVETRO.GenericBL.GenericConfigManager.WEBADMIN_CONN_STRING;
-        private Dictionary<string, string> dcMgrList = new Dictionary<string, string>();
-        private Dictionary<string, string> dcOdinMgrConn = new Dictionary<string, string>();
         #region Fund Hold
-        private Dictionary<string, string> dcPeriodicityList = new Dictionary<string, string>();
 
         /// <summary>
         /// Each non-blank line must be "userId,amount". Blank lines are skipped but still counted
@@ -257,8 +254,7 @@ namespace LORVETRO.PGBL
                 arrResult[0] = "false";
                 arrResult[1] = "Error occurred, kindly try after some time";
                 arrResult[2] = "1";
-                DataSet objResult = new DataSet();
-                objResult = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_PGBOBCheckTCPConnection", new object[] { strBankID });
+                DataSet objResult = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_PGBOBCheckTCPConnection", new object[] { strBankID });
                 if (objResult != null && objResult.Tables.Count > 0)
                 {
                     // If the procedure returns a table with no rows, Rows[0] throws, and the catch

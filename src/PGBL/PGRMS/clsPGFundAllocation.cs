@@ -21,10 +21,8 @@ namespace LORVETRO.PGBL.PGRMS
         private string strGWRmsNo;
         private string strDealercode;
         private string strErrMessage;
-        private int intRetVal;
         private string strAllocationMssgCode = PGConfigManager.PG_FUNDALLOC_MSGCODE;
         private string strQuery = "";
-        private string strErrMsg = "";
 
         public clsPGFundAllocation()
         {
@@ -286,8 +284,6 @@ namespace LORVETRO.PGBL.PGRMS
             try
             {
                 Database odinDB = DatabaseFactory.CreateDatabase(strOdinConnection, true);
-                DataSet dsBalance = new DataSet();
-
                 string strFlag = "S";
                 // Product code 0 selects flag "A" (all products). Any other code selects "S".
                 if (iProductCode == 0)
@@ -314,8 +310,6 @@ namespace LORVETRO.PGBL.PGRMS
             try
             {
                 Database odinDB = DatabaseFactory.CreateDatabase(strOdinConnection, true);
-                DataSet dsBalance = new DataSet();
-
                 string strFlag = "S";
                 if (iProductCode == 0)
                     strFlag = "A";
@@ -379,13 +373,12 @@ namespace LORVETRO.PGBL.PGRMS
 
                         int iFromProd = Convert.ToInt32(strFromProductCode);
                         int iToProd = Convert.ToInt32(strToProductCode);
-                        double dblCash = dblAmount;
 
                         DealerId = objUser.UserId;
                         GroupId = objUser.GroupId;
                         ClientRmsNo = strTxnRefNo.Trim();
                         GWRmsNo = lastName + "_" + strTxnRefNo.ToString();
-                        Amount = dblCash;
+                        Amount = dblAmount;
                         UtilizedAmount = 0;
                         // Periodicity comes from the combined periodicity of all the user's
                         // exchanges. It must fit the width the manager version uses in
@@ -585,10 +578,9 @@ namespace LORVETRO.PGBL.PGRMS
                         return strReturn;
                     }
 
-                    double dblAmount1 = 0;
                     // The source product is debited with a negative amount. For example, 12.34
                     // becomes -1234 after scaling.
-                    dblAmount1 = -1 * dblAmount;
+                    double dblDebitAmount = -1 * dblAmount;
                     string strLogMessage = string.Empty;
 
                     DataSet dsFrom = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_GetMappedPeriodicity", strFromProductCode, objUser.ManagerVersion);
@@ -602,14 +594,14 @@ namespace LORVETRO.PGBL.PGRMS
                             GroupId = objUser.GroupId;
                             ClientRmsNo = strClientRefNo.Trim();
                             GWRmsNo = strGWRefNo.Trim() + "_" + strClientRefNo.Trim();
-                            Amount = dblAmount1;
+                            Amount = dblDebitAmount;
                             UtilizedAmount = 0;
                             Periodicity = Convert.ToInt64(dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString());
                             ManagerId = strManagerIp;
                             DealerCode = "";
                             ErrMessage = "";
 
-                            strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo.Trim() + "_" + strClientRefNo.Trim() + " :: Amount-" + dblAmount1.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
+                            strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo.Trim() + "_" + strClientRefNo.Trim() + " :: Amount-" + dblDebitAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
                             ErrorLog.WriteLog("clsPGFundAllocation.cs", "FundAllocation", strLogMessage);
 
 
@@ -803,7 +795,6 @@ namespace LORVETRO.PGBL.PGRMS
                 Int32 iCheckIntervalInms = 500;
 
                 Database db = DatabaseFactory.CreateDatabase(strOdinConnection, true);
-                DataSet dsResponse = new DataSet();
                 ErrorLog.WriteLog("ProcessSendData.aspx", "Page_Load", "Step 18 - Transaction ID - " + sTranReqID);
 
 
@@ -925,8 +916,6 @@ namespace LORVETRO.PGBL.PGRMS
             try
             {
                 Database pgDB = DatabaseFactory.CreateDatabase(strPGConnection, true);
-                DataTable dsTemp = new DataTable();
-
                 strQuery = "stp_GetManagerStatus";
 
                 return pgDB.ExecuteDataSet(strQuery, strManagerIp).Tables[0].Rows[0]["sStatus"].ToString();
@@ -944,7 +933,6 @@ namespace LORVETRO.PGBL.PGRMS
         /// </summary>
         public string UniqueRefrenceNo(string strPGConnection)
         {
-            DataTable dsTemp = new DataTable();
             try
             {
                 Database pgDB = DatabaseFactory.CreateDatabase(strPGConnection, true);

@@ -19,8 +19,8 @@ namespace LORVETRO.PGBL.PledgeProcess
     public class PledgeQtyUpdation
     {
         private string strDealerCode, strDealerId, strGroupId, strISIN, strBenificiaryId, strInitiatorId, strInitiatorCode, strAlphaChar, strTimeStamp1, strErrorString, strManagerId,strIndicator="";
-        private Int32 iMsgCode, iErrorCode,iErrorCode1, iMsgLength, iDPNewCollQty, iPOOLNewCollQty, iDPNewPledgelQty, iPOOLNewPledgelQty, iNSENewCollQty, iBSENewCollQty, iMCXSXNewCollQty, iDSENewCollQty;
-        private bool bDPCollAppend, bPOOLCollAppend, bDPCollReplace, bPOOLCollReplace, bMCXSXNewCollChg, bDSENewCollChg;
+        private Int32 iMsgCode, iErrorCode,iErrorCode1, iMsgLength, iDPNewCollQty, iPOOLNewCollQty, iDPNewPledgelQty, iPOOLNewPledgelQty;
+        private bool bDPCollAppend, bPOOLCollAppend, bDPCollReplace, bPOOLCollReplace;
         private Int32 iCVFValue;
         double dblBuyPrice, dblCollateralPrice;
         int iHairCutPercent, iPledgedQty;

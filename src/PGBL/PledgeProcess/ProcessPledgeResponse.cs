@@ -68,8 +68,6 @@ namespace LORVETRO.PGBL.PledgeProcess
                         // wrong key. Both cases give the same failure message.
                         if (strResponseJson != null && strResponseJson.Length > 0)
                         {
-                            CDSLPledgeResponse cPledgeResponse = new CDSLPledgeResponse();
-
                             objPledgeReqResp.BrokerOrderNo = "";
                             objPledgeReqResp.Depository = Constants.C_S_CDSL;
 
@@ -172,8 +170,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                     }
                 }
 
-                DataRow drComment = null;
-                drComment = dtMessage.NewRow();
+                DataRow drComment = dtMessage.NewRow();
                 drComment["Message"] = strBrokerOrderNo;
 
                 dtMessage.Rows.Add(drComment);

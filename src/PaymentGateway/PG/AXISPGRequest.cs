@@ -31,7 +31,6 @@ namespace LORVETRO.PaymentGateway.PG
     /// </summary>
     public class AXISPGRequest
     {
-        private string strQueuePath = string.Empty;
         private MSMQHandler.OrdrEQueuewriter qwSendData = null;
 
         public AXISPGRequest()
@@ -47,9 +46,6 @@ namespace LORVETRO.PaymentGateway.PG
         /// </summary>
         private Byte[] GenerateBytes(tagAXISPGStruct pAXISPGStruct)
         {
-            TimeSpan ts = DateTime.Now.Subtract(new DateTime(1980, 1, 1));
-            double nSeconds = ts.TotalSeconds;
-            
             Byte[] bytMessageCode = null;
             Byte[] bytUserId = null;
             Byte[] bytGroupId = null;

@@ -28,7 +28,6 @@ namespace LORVETRO.PaymentGateway.PG
     /// </summary>
     public class BOBPGRequest
     {
-        private string strQueuePath = string.Empty;
         private MSMQHandler.OrdrEQueuewriter qwSendData = null;
 
         public BOBPGRequest()
@@ -42,9 +41,6 @@ namespace LORVETRO.PaymentGateway.PG
         /// </summary>
         private Byte[] GenerateBytes(tagBOBPGStruct pBOBPGStruct)
         {
-            TimeSpan ts = DateTime.Now.Subtract(new DateTime(1980, 1, 1));
-            double nSeconds = ts.TotalSeconds;
-            
             Byte[] bytMessageCode = null;
             Byte[] bytUserId = null;
             Byte[] bytGroupId = null;
