@@ -86,7 +86,7 @@ namespace LORVETRO.PGBL
                             {
                                 bool bError = false;
                                 string strError = string.Empty;
-                                UserId = Convert.ToString(arrRow[0]);
+                                UserId = arrRow[0];
                                 if (!String.IsNullOrEmpty(UserId))
                                 {
                                     if (UserId.Length > 20)
@@ -95,7 +95,7 @@ namespace LORVETRO.PGBL
                                         strError = string.Format("Record No {0} : Client Code should have max 20 characters", (PeriodicityCounter + 1));
                                     }
                                 }
-                                strAmt = Convert.ToString(arrRow[1]);
+                                strAmt = arrRow[1];
                                 double db;
                                 // When several checks fail, only the last message set is kept for
                                 // the row.
@@ -106,7 +106,7 @@ namespace LORVETRO.PGBL
                                 }
                                 else
                                 {
-                                    Amount = Convert.ToString(arrRow[1]) != "" ? Convert.ToDouble(arrRow[1]) : 0;
+                                    Amount = arrRow[1] != "" ? Convert.ToDouble(arrRow[1]) : 0;
 
                                 }
                                 if (!String.IsNullOrEmpty(strAmt))

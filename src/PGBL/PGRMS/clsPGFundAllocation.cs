@@ -116,7 +116,7 @@ namespace LORVETRO.PGBL.PGRMS
             if (strManagerVersion == "9.1.0.5")
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(Convert.ToInt64(dblSecs.ToString()));
+                arrCurTime = BitConverter.GetBytes(dblSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));           
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);               
@@ -129,7 +129,7 @@ namespace LORVETRO.PGBL.PGRMS
                 // BitConverter writes in the machine's byte order. The receiving side has to read
                 // the two 8-byte doubles, and the integer fields, in that same order.
                 arrCash = BitConverter.GetBytes(Amount);
-                arrUtilizedCash = BitConverter.GetBytes(Convert.ToDouble(UtilizedAmount));
+                arrUtilizedCash = BitConverter.GetBytes(UtilizedAmount);
                 // The error text takes everything from offset 182 to the end, which is 439 - 182 =
                 // 257 bytes. ErrMessage must be set (for example to "") before sending, because a
                 // null value throws here.
@@ -152,7 +152,7 @@ namespace LORVETRO.PGBL.PGRMS
             else if (strManagerVersion == "9.1.0.5++" || strManagerVersion == "10.0.0.2")
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(Convert.ToInt64(dblSecs.ToString()));
+                arrCurTime = BitConverter.GetBytes(dblSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));               
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
@@ -161,7 +161,7 @@ namespace LORVETRO.PGBL.PGRMS
                 arrClientRmsNo = ASCIIEncoding.ASCII.GetBytes(ClientRmsNo);
                 arrGWRmsNo = ASCIIEncoding.ASCII.GetBytes(GWRmsNo);               
                 arrCash = BitConverter.GetBytes(Amount);
-                arrUtilizedCash = BitConverter.GetBytes(Convert.ToDouble(UtilizedAmount));
+                arrUtilizedCash = BitConverter.GetBytes(UtilizedAmount);
                 arrErrorCode = ASCIIEncoding.ASCII.GetBytes(strErrMessage);
                
                 arrRetBytes = new byte[443];
@@ -181,16 +181,16 @@ namespace LORVETRO.PGBL.PGRMS
             else if (GenericConfigManager.MANAGER_VERSION_10XPLUS_LIST.ContainsKey(strManagerVersion))
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(Convert.ToInt64(dblSecs.ToString()));
+                arrCurTime = BitConverter.GetBytes(dblSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));                
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
                 arrDealerCode = ASCIIEncoding.ASCII.GetBytes(DealerCode);
-                arrPeriodicityVal = BitConverter.GetBytes(Convert.ToInt64(this.Periodicity));
+                arrPeriodicityVal = BitConverter.GetBytes(this.Periodicity);
                 arrClientRmsNo = ASCIIEncoding.ASCII.GetBytes(ClientRmsNo);
                 arrGWRmsNo = ASCIIEncoding.ASCII.GetBytes(GWRmsNo);               
                 arrCash = BitConverter.GetBytes(Amount);
-                arrUtilizedCash = BitConverter.GetBytes(Convert.ToDouble(UtilizedAmount));
+                arrUtilizedCash = BitConverter.GetBytes(UtilizedAmount);
                 arrErrorCode = ASCIIEncoding.ASCII.GetBytes(strErrMessage);
                
                 arrRetBytes = new byte[447];
@@ -210,7 +210,7 @@ namespace LORVETRO.PGBL.PGRMS
             else
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(Convert.ToInt64(dblSecs.ToString()));
+                arrCurTime = BitConverter.GetBytes(dblSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));                
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
@@ -219,7 +219,7 @@ namespace LORVETRO.PGBL.PGRMS
                 arrClientRmsNo = ASCIIEncoding.ASCII.GetBytes(ClientRmsNo);
                 arrGWRmsNo = ASCIIEncoding.ASCII.GetBytes(GWRmsNo);               
                 arrCash = BitConverter.GetBytes(Amount);
-                arrUtilizedCash = BitConverter.GetBytes(Convert.ToDouble(UtilizedAmount));
+                arrUtilizedCash = BitConverter.GetBytes(UtilizedAmount);
                 arrErrorCode = ASCIIEncoding.ASCII.GetBytes(strErrMessage);
                
                 arrRetBytes = new byte[441];
@@ -377,13 +377,13 @@ namespace LORVETRO.PGBL.PGRMS
                         DealerId = objUser.UserId;
                         GroupId = objUser.GroupId;
                         ClientRmsNo = strTxnRefNo.Trim();
-                        GWRmsNo = lastName + "_" + strTxnRefNo.ToString();
+                        GWRmsNo = lastName + "_" + strTxnRefNo;
                         Amount = dblAmount;
                         UtilizedAmount = 0;
                         // Periodicity comes from the combined periodicity of all the user's
                         // exchanges. It must fit the width the manager version uses in
                         // GenerateBytes.
-                        Periodicity = Convert.ToInt64(CommonMethods.GetAllExchangeCombinedPeriodicity(strPGConnection, objUser.UserId, objUser.ManagerVersion));                       
+                        Periodicity = CommonMethods.GetAllExchangeCombinedPeriodicity(strPGConnection, objUser.UserId, objUser.ManagerVersion);                       
 
                         ManagerId = objUser.UserInfo.OMIP.Trim();
                         DealerCode = "";

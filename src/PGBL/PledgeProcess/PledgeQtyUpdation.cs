@@ -135,9 +135,9 @@ namespace LORVETRO.PGBL.PledgeProcess
             {
                 Int32 iMsgLength = 30007;
                 Int32 iListCollType = 1173;
-                string strErrorPosition = Convert.ToString(strReplace);
+                string strErrorPosition = strReplace;
                 Int32 iScripQty = 0;
-                string strNonStd = Convert.ToString("Y");
+                string strNonStd = "Y";
                 int isScripIBLEligible = 0;
                 int iDAIncVer = 0;
                 // For manager versions in the integrated list, the log-time slot widens from 2 to
@@ -159,9 +159,9 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // at most 1166, and the rest stays zero.
                 bOldData = new byte[1198];
 
-                byte[] bDAMsgL = System.BitConverter.GetBytes(System.Convert.ToInt32(iMsgLength));
-                byte[] bDAListType = System.BitConverter.GetBytes(System.Convert.ToInt32(iListCollType));
-                byte[] bDAErrCode = System.BitConverter.GetBytes(System.Convert.ToInt32(iErrorCode));
+                byte[] bDAMsgL = System.BitConverter.GetBytes(iMsgLength);
+                byte[] bDAListType = System.BitConverter.GetBytes(iListCollType);
+                byte[] bDAErrCode = System.BitConverter.GetBytes(iErrorCode);
 
                 // Encoding.ASCII.GetBytes throws on a null string. Only Indicator starts as "", so
                 // ManagerId, AlphaChar, TimeStamp1, DealerCode, DealerId, GroupId, ISIN,
@@ -183,25 +183,25 @@ namespace LORVETRO.PGBL.PledgeProcess
                 byte[] bISIN = System.Text.Encoding.ASCII.GetBytes(ISIN); //12     
                 byte[] bBenfId = System.Text.Encoding.ASCII.GetBytes(BenificiaryId); //9
                 byte[] bEntryId = System.Text.Encoding.ASCII.GetBytes(InitiatorId);//11                
-                byte[] iScripQtybytes = System.BitConverter.GetBytes(System.Convert.ToInt32(iScripQty));
+                byte[] iScripQtybytes = System.BitConverter.GetBytes(iScripQty);
                 // Each fixed-width string slot advances the pointer by its width, whatever the
                 // string's length. A shorter string is padded with the zeros already in the array.
                 // A longer one spills into the next slot and is then partly overwritten by the
                 // next field. If it runs past the end of the array, BlockCopy throws.
-                byte[] iCollQty = System.BitConverter.GetBytes(System.Convert.ToInt32(iCollateralQty));//currently collateral qty is pledged qty
-                byte[] iCollPrice = System.BitConverter.GetBytes(System.Convert.ToDouble(CollateralPrice));
+                byte[] iCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
+                byte[] iCollPrice = System.BitConverter.GetBytes(CollateralPrice);
 
-                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(System.Convert.ToInt32(HairCutPercent));
+                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(HairCutPercent);
                 byte[] iNSEERRCODE = System.BitConverter.GetBytes(System.Convert.ToInt16(ErrorCode1));
                 byte[] bEXErrMsg = System.Text.Encoding.ASCII.GetBytes(ErrorString);
-                byte[] bProgType = System.BitConverter.GetBytes(System.Convert.ToInt32(isScripIBLEligible));
-                byte[] bEXEachScripDetail = System.BitConverter.GetBytes(System.Convert.ToInt32(eachScripDetailLength));
-                byte[] bEXCVFValue = System.BitConverter.GetBytes(System.Convert.ToInt32(CVFValue));
-                byte[] bEXBuyPrice = System.BitConverter.GetBytes(System.Convert.ToDouble(BuyPrice));
+                byte[] bProgType = System.BitConverter.GetBytes(isScripIBLEligible);
+                byte[] bEXEachScripDetail = System.BitConverter.GetBytes(eachScripDetailLength);
+                byte[] bEXCVFValue = System.BitConverter.GetBytes(CVFValue);
+                byte[] bEXBuyPrice = System.BitConverter.GetBytes(BuyPrice);
                 byte[] bEXIndicator = System.Text.Encoding.ASCII.GetBytes(Indicator); // 2
                 byte[] bEXNonStd = System.Text.Encoding.ASCII.GetBytes(strNonStd);//1
                 
-                byte[] iPledgeQty1 = System.BitConverter.GetBytes(System.Convert.ToInt32(iPledgeQty));
+                byte[] iPledgeQty1 = System.BitConverter.GetBytes(iPledgeQty);
                 // Written only on the negative-quantity (unpledge) path. It takes the last 4 bytes
                 // of the error-message slot.
                 byte[] bUnpledgeReqId = BitConverter.GetBytes(UnpledgeReqId);
@@ -324,10 +324,10 @@ namespace LORVETRO.PGBL.PledgeProcess
                 Int32 iMsgLength = 30007;
                 Int32 iListCollType = 1173;
                 string strManagerIp = "172.25.104.113";
-                string strErrorPosition = Convert.ToString(strReplace);
-                string strAlphaChar = Convert.ToString("");
-                Int16 iMsgCode = System.Convert.ToInt16("30317");
-                Int16 iErrorCode1 = System.Convert.ToInt16("1"); //v_cmd_err_code_1
+                string strErrorPosition = strReplace;
+                string strAlphaChar = "";
+                Int16 iMsgCode = 30317;
+                Int16 iErrorCode1 = 1; //v_cmd_err_code_1
                 string strTimeStamp1 = "PGNK";
                 Int32 iAppVersion = 9;
                 string strDealerCode = "NXVZP";
@@ -337,16 +337,16 @@ namespace LORVETRO.PGBL.PledgeProcess
                 string strBenificiaryId = "1172";
                 string strEntryId = "TSTUSR1";
                 Int32 iScripQty = 0;
-                double iScripPrice = System.Convert.ToDouble(100000);//Rate 
-                Int32 iHairCutPercent = System.Convert.ToInt32("90");
+                double iScripPrice = 100000;//Rate 
+                Int32 iHairCutPercent = 90;
                 string strErrorString = "ebt nse test..2 errorcode=  routing fail \n order failed";
-                Int32 iPledgeQty = System.Convert.ToInt32(10);
+                Int32 iPledgeQty = 10;
                 
                 string strCorrectErrorCode = "0";
-                double dblBuyPrice = System.Convert.ToDouble("0");
+                double dblBuyPrice = 0;
                 string strIndicator = "0";
-                string strNonStd = Convert.ToString("Y");
-                Int32 iCVFValue = System.Convert.ToInt32("0");
+                string strNonStd = "Y";
+                Int32 iCVFValue = 0;
                 int isScripIBLEligible = 0;
                 int iDAIncVer = 0;
                 if (GenericConfigManager.MANAGER_VERSION_INTEGRATED_10X_LIST.ContainsKey(strManagerVersion)) //9.1+ (Qty Update)
@@ -358,35 +358,35 @@ namespace LORVETRO.PGBL.PledgeProcess
                 bData = new byte[1233 + iDAIncVer + iDAIncVer + 14 + 4 + 32];
                 bOldData = new byte[1198];
 
-                byte[] bDAMsgL = System.BitConverter.GetBytes(System.Convert.ToInt32(iMsgLength));
-                byte[] bDAListType = System.BitConverter.GetBytes(System.Convert.ToInt32(iListCollType));
-                byte[] bDAErrCode = System.BitConverter.GetBytes(System.Convert.ToInt32(iErrorCode));
+                byte[] bDAMsgL = System.BitConverter.GetBytes(iMsgLength);
+                byte[] bDAListType = System.BitConverter.GetBytes(iListCollType);
+                byte[] bDAErrCode = System.BitConverter.GetBytes(iErrorCode);
 
                 byte[] bDAManagerId = System.Text.Encoding.ASCII.GetBytes(strManagerIp);//15                
                 byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strErrorPosition));
                 byte[] bDAAlphaChar = System.Text.Encoding.ASCII.GetBytes(strAlphaChar);//3  
-                byte[] bDAMsgCode = System.BitConverter.GetBytes(System.Convert.ToInt16(iMsgCode));
-                byte[] bDAMsgLen = System.BitConverter.GetBytes(System.Convert.ToInt16(iErrorCode1));
+                byte[] bDAMsgCode = System.BitConverter.GetBytes(iMsgCode);
+                byte[] bDAMsgLen = System.BitConverter.GetBytes(iErrorCode1);
                 byte[] bDATimeStamp1 = System.Text.Encoding.ASCII.GetBytes(strTimeStamp1);//9
                 byte[] bUSERLT = System.BitConverter.GetBytes(System.Convert.ToInt16(eachScripDetailLength));
-                byte[] bDALogTime = System.BitConverter.GetBytes(System.Convert.ToInt32(iAppVersion));
+                byte[] bDALogTime = System.BitConverter.GetBytes(iAppVersion);
                 byte[] bUserID = System.Text.Encoding.ASCII.GetBytes(strDealerCode);//6
                 byte[] bDealerPAN = System.Text.Encoding.ASCII.GetBytes(strDealerId); //16   
                 byte[] bBranchID = System.Text.Encoding.ASCII.GetBytes(strGroupId); //16              
                 byte[] bISIN = System.Text.Encoding.ASCII.GetBytes(strISIN); //12     
                 byte[] bBenfId = System.Text.Encoding.ASCII.GetBytes(strBenificiaryId); //9
                 byte[] bEntryId = System.Text.Encoding.ASCII.GetBytes(strEntryId);//11                
-                byte[] iScripQtybytes = System.BitConverter.GetBytes(System.Convert.ToInt32(iScripQty));
-                byte[] iCollQty = System.BitConverter.GetBytes(System.Convert.ToInt32(iCollateralQty));//currently collateral qty is pledged qty
-                byte[] iCollPrice = System.BitConverter.GetBytes(System.Convert.ToDouble(iScripPrice));
+                byte[] iScripQtybytes = System.BitConverter.GetBytes(iScripQty);
+                byte[] iCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
+                byte[] iCollPrice = System.BitConverter.GetBytes(iScripPrice);
 
-                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(System.Convert.ToInt32(iHairCutPercent));
+                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(iHairCutPercent);
                 byte[] iNSEERRCODE = System.BitConverter.GetBytes(System.Convert.ToInt16(strCorrectErrorCode));
                 byte[] bEXErrMsg = System.Text.Encoding.ASCII.GetBytes(strErrorString);
-                byte[] bProgType = System.BitConverter.GetBytes(System.Convert.ToInt32(isScripIBLEligible));
-                byte[] bEXEachScripDetail = System.BitConverter.GetBytes(System.Convert.ToInt32(eachScripDetailLength));
-                byte[] bEXCVFValue = System.BitConverter.GetBytes(System.Convert.ToInt32(iCVFValue));
-                byte[] bEXBuyPrice = System.BitConverter.GetBytes(System.Convert.ToDouble(dblBuyPrice));
+                byte[] bProgType = System.BitConverter.GetBytes(isScripIBLEligible);
+                byte[] bEXEachScripDetail = System.BitConverter.GetBytes(eachScripDetailLength);
+                byte[] bEXCVFValue = System.BitConverter.GetBytes(iCVFValue);
+                byte[] bEXBuyPrice = System.BitConverter.GetBytes(dblBuyPrice);
                 byte[] bEXIndicator = System.Text.Encoding.ASCII.GetBytes(strIndicator); // 2
                 // The result is discarded, so no non-standard flag byte is written to the message.
                 System.Text.Encoding.ASCII.GetBytes(strNonStd);//non std
@@ -416,8 +416,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 System.Buffer.BlockCopy(bEXCVFValue, 0, bOldData, iPtrC, bEXCVFValue.Length); iPtrC += 4; //1146-1149
                 System.Buffer.BlockCopy(bEXBuyPrice, 0, bOldData, iPtrC, bEXBuyPrice.Length); iPtrC += 8; //1150-1157
                 System.Buffer.BlockCopy(bEXIndicator, 0, bOldData, iPtrC, bEXIndicator.Length); iPtrC += 2; //1158-1159
-                Int32 iPledgeQty1 = Convert.ToInt32(iPledgeQty);
-                byte[] iPledgeQty2 = System.BitConverter.GetBytes(iPledgeQty1);
+                byte[] iPledgeQty2 = System.BitConverter.GetBytes(iPledgeQty);
                 System.Buffer.BlockCopy(iPledgeQty2, 0, bOldData, iPtrC, iPledgeQty2.Length); iPtrC += 4; //1160-1163
 
                 int iPtr = 0;

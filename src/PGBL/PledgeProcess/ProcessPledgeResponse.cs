@@ -51,8 +51,8 @@ namespace LORVETRO.PGBL.PledgeProcess
             {
                 if (strDepository == Constants.C_S_CDSL)
                 {
-                    reqRefNo = Convert.ToString(nvc["reqid"]);
-                    Response = Convert.ToString(nvc["pledgeresdtls"]);
+                    reqRefNo = nvc["reqid"];
+                    Response = nvc["pledgeresdtls"];
 
                     // With no CDSL key configured, nothing is parsed and the reply is still
                     // recorded with empty fields and no status.
@@ -338,8 +338,8 @@ namespace LORVETRO.PGBL.PledgeProcess
                             if (TempPOOL > 0) { IsAppendPOOL = true; }
                         }
 
-                        pledgedObj.IsDPCollAppend = Convert.ToBoolean(IsAppendDP);
-                        pledgedObj.IsPOOLCollAppend = Convert.ToBoolean(IsAppendPOOL);
+                        pledgedObj.IsDPCollAppend = IsAppendDP;
+                        pledgedObj.IsPOOLCollAppend = IsAppendPOOL;
 
                         pledgedObj.DPNewCollQty = 0;
                         pledgedObj.POOLNewCollQty = 0;
@@ -423,8 +423,8 @@ namespace LORVETRO.PGBL.PledgeProcess
                             if (TempPOOL > 0) { IsAppendPOOL = true; }
                         }
 
-                        pledgedObj.IsDPCollAppend = Convert.ToBoolean(IsAppendDP);
-                        pledgedObj.IsPOOLCollAppend = Convert.ToBoolean(IsAppendPOOL);
+                        pledgedObj.IsDPCollAppend = IsAppendDP;
+                        pledgedObj.IsPOOLCollAppend = IsAppendPOOL;
 
                         pledgedObj.DPNewCollQty = 0;
                         pledgedObj.POOLNewCollQty = 0;
@@ -636,7 +636,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                     objPledgeUnpledgeResponse.ExecutionTime = Convert.ToString(dtPledgeUnpledgeResponse.Rows[0]["dtExecutionTime"]);
                     objPledgeUnpledgeResponse.NSDLCDSLReferenceNo = Convert.ToString(dtPledgeUnpledgeResponse.Rows[0]["NSDLCDSLReferenceNo"]);
                     // The timestamp is the local send time, not the time of execution.
-                    objPledgeUnpledgeResponse.TimeStamp = Convert.ToString(DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+                    objPledgeUnpledgeResponse.TimeStamp = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
                     objPledgeUnpledgeResponse.TransactionType = Convert.ToString(dtPledgeUnpledgeResponse.Rows[0]["TransactionType"]);
 
                     for (int i = 0; i < dtPledgeUnpledgeResponse.Rows.Count; i++)
@@ -678,8 +678,8 @@ namespace LORVETRO.PGBL.PledgeProcess
                     // The JSON is sent as a single form field named Response, URL-encoded as the
                     // content type requires.
                     var postData = "Response=" + WebUtility.UrlEncode(JsonConvert.SerializeObject(payload));
-                    ErrorLog.WriteLog("ProcessPledgeResponse.cs", "RESPONSE TO URL: ", postData.ToString());
-                    var data = Encoding.UTF8.GetBytes(postData.ToString());
+                    ErrorLog.WriteLog("ProcessPledgeResponse.cs", "RESPONSE TO URL: ", postData);
+                    var data = Encoding.UTF8.GetBytes(postData);
 
                     request.ContentLength = data.Length;
                     request.AllowAutoRedirect = true;
