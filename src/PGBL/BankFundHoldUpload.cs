@@ -74,14 +74,14 @@ namespace LORVETRO.PGBL
                     string UserId = string.Empty;
                     double Amount = 0;
                     string strAmt = string.Empty;
-                    for (int PeriodicityCounter = 0; PeriodicityCounter < count; PeriodicityCounter++)
+                    for (int RecordCounter = 0; RecordCounter < count; RecordCounter++)
                     {
                         Amount = 0;
                         string[] arrRow;
-                        string linebuf0 = oSr.ReadLine();
-                        if (linebuf0.Trim().Length > 0)
+                        string strLine = oSr.ReadLine();
+                        if (strLine.Trim().Length > 0)
                         {
-                            arrRow = linebuf0.Split(',');
+                            arrRow = strLine.Split(',');
                             if (arrRow.Length == 2)
                             {
                                 bool bError = false;
@@ -92,17 +92,17 @@ namespace LORVETRO.PGBL
                                     if (UserId.Length > 20)
                                     {
                                         bError = true;
-                                        strError = string.Format("Record No {0} : Client Code should have max 20 characters", (PeriodicityCounter + 1));
+                                        strError = string.Format("Record No {0} : Client Code should have max 20 characters", (RecordCounter + 1));
                                     }
                                 }
                                 strAmt = arrRow[1];
-                                double db;
+                                double dblParsedAmount;
                                 // When several checks fail, only the last message set is kept for
                                 // the row.
-                                if (!double.TryParse(arrRow[1], out db))
+                                if (!double.TryParse(arrRow[1], out dblParsedAmount))
                                 {
                                     bError = true;
-                                    strError = string.Format("Record No {0} : Amount should be in 10,2 decimal format", (PeriodicityCounter + 1));
+                                    strError = string.Format("Record No {0} : Amount should be in 10,2 decimal format", (RecordCounter + 1));
                                 }
                                 else
                                 {
@@ -118,29 +118,29 @@ namespace LORVETRO.PGBL
                                     {
                                         strAmt = strAmt.Substring(0, 11);
                                         bError = true;
-                                        strError = string.Format("Record No {0} : Amount should be in 10,2 decimal format", (PeriodicityCounter + 1));
+                                        strError = string.Format("Record No {0} : Amount should be in 10,2 decimal format", (RecordCounter + 1));
                                     }
                                     else if (Amount > 0 && !GenericMethods.IsDecimalDigits(Amount, 2))
                                     {
                                         bError = true;
-                                        strError = string.Format("Record No {0} : Amount should have max 2 decimals", (PeriodicityCounter + 1));
+                                        strError = string.Format("Record No {0} : Amount should have max 2 decimals", (RecordCounter + 1));
                                     }
                                     else if (Amount <= 0)
                                     {
                                         bError = true;
-                                        strError = string.Format("Record No {0} : Amount should be greater than zero", (PeriodicityCounter + 1));
+                                        strError = string.Format("Record No {0} : Amount should be greater than zero", (RecordCounter + 1));
                                     }
                                 }
                                 else
                                 {
                                     bError = true;
-                                    strError = string.Format("Record No {0} : Amount should not be blank. It should be in 10,2 decimal format", (PeriodicityCounter + 1));
+                                    strError = string.Format("Record No {0} : Amount should not be blank. It should be in 10,2 decimal format", (RecordCounter + 1));
                                 }
 
                                 if (bError)
                                 {
                                     drErr = dtErrorDetails.NewRow();
-                                    drErr["nRecordNo"] = (PeriodicityCounter + 1);
+                                    drErr["nRecordNo"] = (RecordCounter + 1);
                                     drErr["sUserId"] = UserId;
                                     drErr["nAmount"] = strAmt;
                                     drErr["sErrorMsg"] = strError;
@@ -151,7 +151,7 @@ namespace LORVETRO.PGBL
                                 else
                                 {
                                     dr = dtFileDetails.NewRow();
-                                    dr["nRecordNo"] = (PeriodicityCounter + 1);
+                                    dr["nRecordNo"] = (RecordCounter + 1);
                                     dr["sUserId"] = UserId;
                                     // The original amount text is stored, not the parsed double,
                                     // so its formatting reaches the bulk table unchanged.
@@ -163,10 +163,10 @@ namespace LORVETRO.PGBL
                             else
                             {
                                 drErr = dtErrorDetails.NewRow();
-                                drErr["nRecordNo"] = (PeriodicityCounter + 1);
+                                drErr["nRecordNo"] = (RecordCounter + 1);
                                 drErr["sUserId"] = arrRow.Length >= 1 ? arrRow[0] : "";
                                 drErr["nAmount"] = arrRow.Length >= 2 ? arrRow[1] : "";
-                                drErr["sErrorMsg"] = string.Format("Record No {0} : Invalid format", (PeriodicityCounter + 1));
+                                drErr["sErrorMsg"] = string.Format("Record No {0} : Invalid format", (RecordCounter + 1));
                                 drErr["sBatchId"] = strBatchId;
                                 drErr["dLastUpdateTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                 dtErrorDetails.Rows.Add(drErr);
@@ -184,7 +184,7 @@ namespace LORVETRO.PGBL
 
                     // With no valid rows this returns true without copying anything, so a batch
                     // that failed every row is still queued.
-                    if (objFundHold.GetUserDetailsforHold(dtFileDetails, "WA"))
+                    if (objFundHold.BulkUploadHoldDetails(dtFileDetails, "WA"))
                     {
                         MessageQueue objQueue = new System.Messaging.MessageQueue(LORVETRO.GenericBL.PGConfigManager.FUND_UPLOAD_HOLD_QUEUEPATH);
                         StringBuilder sbMsg = new StringBuilder();
@@ -279,7 +279,7 @@ namespace LORVETRO.PGBL
         /// Copies valid rows into tbl_AxisHoldUploadBulk only when the target is "WA" and there are
         /// rows; otherwise it does nothing and returns true.
         /// </summary>
-        private bool GetUserDetailsforHold(DataTable dtFileDetails, string strFireInWhichDatabase)
+        private bool BulkUploadHoldDetails(DataTable dtFileDetails, string strFireInWhichDatabase)
         {
             bool bStatus = true;
             try
@@ -307,7 +307,7 @@ namespace LORVETRO.PGBL
                     catch (Exception ex)
                     {
                         bStatus = false;
-                        ErrorLog.WriteLog("BankFundHoldUpload.cs", "GetUserDetailsforHold", LORVETRO.GenericBL.GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
+                        ErrorLog.WriteLog("BankFundHoldUpload.cs", "BulkUploadHoldDetails", LORVETRO.GenericBL.GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, ex);
                     }
 
                     copy.Close();
@@ -317,7 +317,7 @@ namespace LORVETRO.PGBL
             catch (Exception e)
             {
                 bStatus = false;
-                ErrorLog.WriteLog("BankFundHoldUpload.cs", "GetUserDetailsforHold", LORVETRO.GenericBL.GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, e);
+                ErrorLog.WriteLog("BankFundHoldUpload.cs", "BulkUploadHoldDetails", LORVETRO.GenericBL.GenericConfigManager.EXCEPTION_STACKTRACE_STATUS, e);
             }
 
             return bStatus;
