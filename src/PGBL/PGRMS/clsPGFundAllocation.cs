@@ -110,13 +110,13 @@ namespace LORVETRO.PGBL.PGRMS
             // DateTime.Now is used. For example, 1 January 1980 plus 1 day and 30 seconds gives
             // 86430.
             TimeSpan span = System.DateTime.Now.Subtract(new DateTime(1980, 1, 1));
-            Int64 dblSecs = (Int64)(span.TotalSeconds);
+            Int64 iSecs = (Int64)(span.TotalSeconds);
             byte[] arrRetBytes = null;
 
             if (strManagerVersion == "9.1.0.5")
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(dblSecs);
+                arrCurTime = BitConverter.GetBytes(iSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));           
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);               
@@ -152,7 +152,7 @@ namespace LORVETRO.PGBL.PGRMS
             else if (strManagerVersion == "9.1.0.5++" || strManagerVersion == "10.0.0.2")
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(dblSecs);
+                arrCurTime = BitConverter.GetBytes(iSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));               
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
@@ -181,7 +181,7 @@ namespace LORVETRO.PGBL.PGRMS
             else if (GenericConfigManager.MANAGER_VERSION_10XPLUS_LIST.ContainsKey(strManagerVersion))
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(dblSecs);
+                arrCurTime = BitConverter.GetBytes(iSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));                
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
@@ -210,7 +210,7 @@ namespace LORVETRO.PGBL.PGRMS
             else
             {
                 arrManagerId = ASCIIEncoding.ASCII.GetBytes(ManagerId);
-                arrCurTime = BitConverter.GetBytes(dblSecs);
+                arrCurTime = BitConverter.GetBytes(iSecs);
                 arrAllocationMssgCode = BitConverter.GetBytes(Convert.ToInt32(strAllocationMssgCode));                
                 arrDealerId = ASCIIEncoding.ASCII.GetBytes(DealerId);
                 arrGroupId = ASCIIEncoding.ASCII.GetBytes(GroupId);
@@ -369,7 +369,7 @@ namespace LORVETRO.PGBL.PGRMS
                         Database db = DatabaseFactory.CreateDatabase(strWAConnection, true);
                         // The manager dealer id returned here becomes the prefix of the gateway
                         // reference number, as in "<dealerId>_<txnRef>".
-                        string lastName = db.ExecuteScalar("stp_GetManagerDealerID", objUser.UserInfo.OMIP).ToString();
+                        string strManagerDealerId = db.ExecuteScalar("stp_GetManagerDealerID", objUser.UserInfo.OMIP).ToString();
 
                         int iFromProd = Convert.ToInt32(strFromProductCode);
                         int iToProd = Convert.ToInt32(strToProductCode);
@@ -377,7 +377,7 @@ namespace LORVETRO.PGBL.PGRMS
                         DealerId = objUser.UserId;
                         GroupId = objUser.GroupId;
                         ClientRmsNo = strTxnRefNo.Trim();
-                        GWRmsNo = lastName + "_" + strTxnRefNo;
+                        GWRmsNo = strManagerDealerId + "_" + strTxnRefNo;
                         Amount = dblAmount;
                         UtilizedAmount = 0;
                         // Periodicity comes from the combined periodicity of all the user's
@@ -583,12 +583,12 @@ namespace LORVETRO.PGBL.PGRMS
                     double dblDebitAmount = -1 * dblAmount;
                     string strLogMessage = string.Empty;
 
-                    DataSet dsFrom = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_GetMappedPeriodicity", strFromProductCode, objUser.ManagerVersion);
-                    if (dsFrom != null)
+                    DataSet dsPeriodicity = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_GetMappedPeriodicity", strFromProductCode, objUser.ManagerVersion);
+                    if (dsPeriodicity != null)
                     {
                         // One message is sent per mapped periodicity row. An empty table sends
                         // nothing and leaves blRetVal false, so the method ends with "N".
-                        for (int iPeriodicity = 0; iPeriodicity < dsFrom.Tables[0].Rows.Count; iPeriodicity++)
+                        for (int iPeriodicity = 0; iPeriodicity < dsPeriodicity.Tables[0].Rows.Count; iPeriodicity++)
                         {
                             DealerId = objUser.UserId;
                             GroupId = objUser.GroupId;
@@ -596,12 +596,12 @@ namespace LORVETRO.PGBL.PGRMS
                             GWRmsNo = strGWRefNo.Trim() + "_" + strClientRefNo.Trim();
                             Amount = dblDebitAmount;
                             UtilizedAmount = 0;
-                            Periodicity = Convert.ToInt64(dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString());
+                            Periodicity = Convert.ToInt64(dsPeriodicity.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString());
                             ManagerId = strManagerIp;
                             DealerCode = "";
                             ErrMessage = "";
 
-                            strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo.Trim() + "_" + strClientRefNo.Trim() + " :: Amount-" + dblDebitAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
+                            strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo.Trim() + "_" + strClientRefNo.Trim() + " :: Amount-" + dblDebitAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsPeriodicity.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
                             ErrorLog.WriteLog("clsPGFundAllocation.cs", "FundAllocation", strLogMessage);
 
 
@@ -640,10 +640,10 @@ namespace LORVETRO.PGBL.PGRMS
                     // group, client number, manager id) keep the values set in the debit loop.
                     if (blRetVal)
                     {
-                        dsFrom = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_GetMappedPeriodicity", strToProductCode, objUser.ManagerVersion);
-                        if (dsFrom != null)
+                        dsPeriodicity = DatabaseFactory.CreateDatabase(GenericConfigManager.PG_CONN_STRING, true).ExecuteDataSet("stp_GetMappedPeriodicity", strToProductCode, objUser.ManagerVersion);
+                        if (dsPeriodicity != null)
                         {
-                            for (int iPeriodicity = 0; iPeriodicity < dsFrom.Tables[0].Rows.Count; iPeriodicity++)
+                            for (int iPeriodicity = 0; iPeriodicity < dsPeriodicity.Tables[0].Rows.Count; iPeriodicity++)
                             {
                                 // Each credit message gets its own gateway number, built from a
                                 // new sequence value instead of the client reference. That keeps
@@ -656,9 +656,9 @@ namespace LORVETRO.PGBL.PGRMS
                                 // The credit carries the positive scaled amount, matching the
                                 // debit in magnitude.
                                 Amount = dblAmount;
-                                Periodicity = Convert.ToInt64(dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString());
+                                Periodicity = Convert.ToInt64(dsPeriodicity.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString());
 
-                                strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo + "_" + strClientRefNo.Trim() + " :: Amount-" + dblAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsFrom.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
+                                strLogMessage = "DealerId-" + objUser.UserId + " :: GroupId-" + objUser.GroupId + " :: ClientRmsNo-" + strClientRefNo.Trim() + " :: GWRmsNo-" + strGWRefNo + "_" + strClientRefNo.Trim() + " :: Amount-" + dblAmount.ToString() + " :: UtilizedAmount-0 :: Periodicity-" + dsPeriodicity.Tables[0].Rows[iPeriodicity]["nPGPeriodicityId"].ToString() + " :: ManagerId-" + strManagerIp + " :: DealerCode- :: ErrMessage- ";
 
                                 ErrorLog.WriteLog("clsPGFundAllocation.cs", "FundAllocation", strLogMessage);
 
