@@ -75,8 +75,8 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // quantity, which makes GenerateDPBytes append UnpledgeReqId.
                 if(PledgedQty < 0)
                 {
-                    byte[] DPData1 = GenerateDPBytes("0", 0, PledgedQty, strManagerVersion);
-                    writer.WriteMessage(DPData1);
+                    byte[] DPData = GenerateDPBytes("0", 0, PledgedQty, strManagerVersion);
+                    writer.WriteMessage(DPData);
                 }
                 else { 
                     // The order matters: the zero-collateral append messages ("0" DP, "3" pool)
@@ -183,16 +183,16 @@ namespace LORVETRO.PGBL.PledgeProcess
                 byte[] bISIN = System.Text.Encoding.ASCII.GetBytes(ISIN); //12     
                 byte[] bBenfId = System.Text.Encoding.ASCII.GetBytes(BenificiaryId); //9
                 byte[] bEntryId = System.Text.Encoding.ASCII.GetBytes(InitiatorId);//11                
-                byte[] iScripQtybytes = System.BitConverter.GetBytes(iScripQty);
+                byte[] bScripQty = System.BitConverter.GetBytes(iScripQty);
                 // Each fixed-width string slot advances the pointer by its width, whatever the
                 // string's length. A shorter string is padded with the zeros already in the array.
                 // A longer one spills into the next slot and is then partly overwritten by the
                 // next field. If it runs past the end of the array, BlockCopy throws.
-                byte[] iCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
-                byte[] iCollPrice = System.BitConverter.GetBytes(CollateralPrice);
+                byte[] bCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
+                byte[] bCollPrice = System.BitConverter.GetBytes(CollateralPrice);
 
-                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(HairCutPercent);
-                byte[] iNSEERRCODE = System.BitConverter.GetBytes(System.Convert.ToInt16(ErrorCode1));
+                byte[] bHairCutPercent = System.BitConverter.GetBytes(HairCutPercent);
+                byte[] bNSEErrCode = System.BitConverter.GetBytes(System.Convert.ToInt16(ErrorCode1));
                 byte[] bEXErrMsg = System.Text.Encoding.ASCII.GetBytes(ErrorString);
                 byte[] bProgType = System.BitConverter.GetBytes(isScripIBLEligible);
                 byte[] bEXEachScripDetail = System.BitConverter.GetBytes(eachScripDetailLength);
@@ -201,7 +201,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 byte[] bEXIndicator = System.Text.Encoding.ASCII.GetBytes(Indicator); // 2
                 byte[] bEXNonStd = System.Text.Encoding.ASCII.GetBytes(strNonStd);//1
                 
-                byte[] iPledgeQty1 = System.BitConverter.GetBytes(iPledgeQty);
+                byte[] bPledgeQty = System.BitConverter.GetBytes(iPledgeQty);
                 // Written only on the negative-quantity (unpledge) path. It takes the last 4 bytes
                 // of the error-message slot.
                 byte[] bUnpledgeReqId = BitConverter.GetBytes(UnpledgeReqId);
@@ -227,11 +227,11 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // Running offset at this point: 4+3+2+2+9+2 = 22, then the log-time slot, then
                 // 6+16+16+14+9+11 = 72. That gives 96 + iDAIncVer, matching the trailing comments
                 // only when iDAIncVer is 0. The trailing position comments are not reliable.
-                System.Buffer.BlockCopy(iScripQtybytes, 0, bOldData, iPtrC, iScripQtybytes.Length); iPtrC += 4;//96..99
-                System.Buffer.BlockCopy(iCollQty, 0, bOldData, iPtrC, iCollQty.Length); iPtrC += 4; //100-103
-                System.Buffer.BlockCopy(iCollPrice, 0, bOldData, iPtrC, iCollPrice.Length); iPtrC += 8; //104-111
-                System.Buffer.BlockCopy(iHairCutPercent1, 0, bOldData, iPtrC, iHairCutPercent1.Length); iPtrC += 4; //112-115
-                System.Buffer.BlockCopy(iNSEERRCODE, 0, bOldData, iPtrC, iNSEERRCODE.Length); iPtrC += 2;//116...117
+                System.Buffer.BlockCopy(bScripQty, 0, bOldData, iPtrC, bScripQty.Length); iPtrC += 4;//96..99
+                System.Buffer.BlockCopy(bCollQty, 0, bOldData, iPtrC, bCollQty.Length); iPtrC += 4; //100-103
+                System.Buffer.BlockCopy(bCollPrice, 0, bOldData, iPtrC, bCollPrice.Length); iPtrC += 8; //104-111
+                System.Buffer.BlockCopy(bHairCutPercent, 0, bOldData, iPtrC, bHairCutPercent.Length); iPtrC += 4; //112-115
+                System.Buffer.BlockCopy(bNSEErrCode, 0, bOldData, iPtrC, bNSEErrCode.Length); iPtrC += 2;//116...117
 
 
                 // A negative pledge quantity marks an unpledge. The error-text slot shrinks from
@@ -253,7 +253,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 System.Buffer.BlockCopy(bEXBuyPrice, 0, bOldData, iPtrC, bEXBuyPrice.Length); iPtrC += 8; //1150-1157
                 System.Buffer.BlockCopy(bEXIndicator, 0, bOldData, iPtrC, bEXIndicator.Length); iPtrC += 2; //1158-1159
                 // This is the last field. It ends at 1164 + iDAIncVer, inside the 1198-byte block.
-                System.Buffer.BlockCopy(iPledgeQty1, 0, bOldData, iPtrC, iPledgeQty1.Length); iPtrC += 4; //1160-1163
+                System.Buffer.BlockCopy(bPledgeQty, 0, bOldData, iPtrC, bPledgeQty.Length); iPtrC += 4; //1160-1163
 
                 // The outer header is the manager id in a 50-byte slot, then 4+3+2+2+9+2 bytes,
                 // then the log-time slot and a 2-byte scrip-detail length. That is 76 + iDAIncVer
@@ -297,8 +297,8 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // Library factory. Its meaning depends on that overload.
                 Database database = DatabaseFactory.CreateDatabase(strWebAdminConnection, true);
                 object[] parameterValues = { strpManagerIp };
-                object resultReader = database.ExecuteScalar("stp_GetManagerDealerID", parameterValues);
-                strManagerdealerid = Convert.ToString(resultReader);
+                object objResult = database.ExecuteScalar("stp_GetManagerDealerID", parameterValues);
+                strManagerdealerid = Convert.ToString(objResult);
             }
             catch (Exception ex)
             {
@@ -337,7 +337,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 string strBenificiaryId = "1172";
                 string strEntryId = "TSTUSR1";
                 Int32 iScripQty = 0;
-                double iScripPrice = 100000;//Rate 
+                double dblScripPrice = 100000;//Rate 
                 Int32 iHairCutPercent = 90;
                 string strErrorString = "ebt nse test..2 errorcode=  routing fail \n order failed";
                 Int32 iPledgeQty = 10;
@@ -376,12 +376,12 @@ namespace LORVETRO.PGBL.PledgeProcess
                 byte[] bISIN = System.Text.Encoding.ASCII.GetBytes(strISIN); //12     
                 byte[] bBenfId = System.Text.Encoding.ASCII.GetBytes(strBenificiaryId); //9
                 byte[] bEntryId = System.Text.Encoding.ASCII.GetBytes(strEntryId);//11                
-                byte[] iScripQtybytes = System.BitConverter.GetBytes(iScripQty);
-                byte[] iCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
-                byte[] iCollPrice = System.BitConverter.GetBytes(iScripPrice);
+                byte[] bScripQty = System.BitConverter.GetBytes(iScripQty);
+                byte[] bCollQty = System.BitConverter.GetBytes(iCollateralQty);//currently collateral qty is pledged qty
+                byte[] bCollPrice = System.BitConverter.GetBytes(dblScripPrice);
 
-                byte[] iHairCutPercent1 = System.BitConverter.GetBytes(iHairCutPercent);
-                byte[] iNSEERRCODE = System.BitConverter.GetBytes(System.Convert.ToInt16(strCorrectErrorCode));
+                byte[] bHairCutPercent = System.BitConverter.GetBytes(iHairCutPercent);
+                byte[] bNSEErrCode = System.BitConverter.GetBytes(System.Convert.ToInt16(strCorrectErrorCode));
                 byte[] bEXErrMsg = System.Text.Encoding.ASCII.GetBytes(strErrorString);
                 byte[] bProgType = System.BitConverter.GetBytes(isScripIBLEligible);
                 byte[] bEXEachScripDetail = System.BitConverter.GetBytes(eachScripDetailLength);
@@ -406,18 +406,18 @@ namespace LORVETRO.PGBL.PledgeProcess
                 System.Buffer.BlockCopy(bISIN, 0, bOldData, iPtrC, bISIN.Length); iPtrC += 14;//56..71
                 System.Buffer.BlockCopy(bBenfId, 0, bOldData, iPtrC, bBenfId.Length); iPtrC += 9;//72..80
                 System.Buffer.BlockCopy(bEntryId, 0, bOldData, iPtrC, bEntryId.Length); iPtrC += 11;//80..91
-                System.Buffer.BlockCopy(iScripQtybytes, 0, bOldData, iPtrC, iScripQtybytes.Length); iPtrC += 4;//96..99
-                System.Buffer.BlockCopy(iCollQty, 0, bOldData, iPtrC, iCollQty.Length); iPtrC += 4; //100-103
-                System.Buffer.BlockCopy(iCollPrice, 0, bOldData, iPtrC, iCollPrice.Length); iPtrC += 8; //104-111
-                System.Buffer.BlockCopy(iHairCutPercent1, 0, bOldData, iPtrC, iHairCutPercent1.Length); iPtrC += 4; //112-115
-                System.Buffer.BlockCopy(iNSEERRCODE, 0, bOldData, iPtrC, iNSEERRCODE.Length); iPtrC += 2;//116...117
+                System.Buffer.BlockCopy(bScripQty, 0, bOldData, iPtrC, bScripQty.Length); iPtrC += 4;//96..99
+                System.Buffer.BlockCopy(bCollQty, 0, bOldData, iPtrC, bCollQty.Length); iPtrC += 4; //100-103
+                System.Buffer.BlockCopy(bCollPrice, 0, bOldData, iPtrC, bCollPrice.Length); iPtrC += 8; //104-111
+                System.Buffer.BlockCopy(bHairCutPercent, 0, bOldData, iPtrC, bHairCutPercent.Length); iPtrC += 4; //112-115
+                System.Buffer.BlockCopy(bNSEErrCode, 0, bOldData, iPtrC, bNSEErrCode.Length); iPtrC += 2;//116...117
                 System.Buffer.BlockCopy(bEXErrMsg, 0, bOldData, iPtrC, bEXErrMsg.Length); iPtrC += 1024;//118..1141
                 System.Buffer.BlockCopy(bProgType, 0, bOldData, iPtrC, bProgType.Length); iPtrC += 4;//1142-1145
                 System.Buffer.BlockCopy(bEXCVFValue, 0, bOldData, iPtrC, bEXCVFValue.Length); iPtrC += 4; //1146-1149
                 System.Buffer.BlockCopy(bEXBuyPrice, 0, bOldData, iPtrC, bEXBuyPrice.Length); iPtrC += 8; //1150-1157
                 System.Buffer.BlockCopy(bEXIndicator, 0, bOldData, iPtrC, bEXIndicator.Length); iPtrC += 2; //1158-1159
-                byte[] iPledgeQty2 = System.BitConverter.GetBytes(iPledgeQty);
-                System.Buffer.BlockCopy(iPledgeQty2, 0, bOldData, iPtrC, iPledgeQty2.Length); iPtrC += 4; //1160-1163
+                byte[] bPledgeQty = System.BitConverter.GetBytes(iPledgeQty);
+                System.Buffer.BlockCopy(bPledgeQty, 0, bOldData, iPtrC, bPledgeQty.Length); iPtrC += 4; //1160-1163
 
                 int iPtr = 0;
                 //Create Backward Compatiblity Bytes
@@ -440,8 +440,8 @@ namespace LORVETRO.PGBL.PledgeProcess
             // Runs outside the try block, so a failure to construct the user or to write to the
             // queue propagates to the caller.
             User objUser = new User("TSTUSR1", "HO", false, true, "", "");
-            MSMQHandler.OrdrEQueuewriter writer1 = new MSMQHandler.OrdrEQueuewriter(objUser.UserInfo.PGMsmqpath);
-            writer1.WriteMessage(bData);
+            MSMQHandler.OrdrEQueuewriter writer = new MSMQHandler.OrdrEQueuewriter(objUser.UserInfo.PGMsmqpath);
+            writer.WriteMessage(bData);
             return bData;
         }
     }
