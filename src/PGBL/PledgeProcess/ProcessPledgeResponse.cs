@@ -71,39 +71,39 @@ namespace LORVETRO.PGBL.PledgeProcess
                             objPledgeReqResp.BrokerOrderNo = "";
                             objPledgeReqResp.Depository = Constants.C_S_CDSL;
 
-                            dynamic pledgeresdtls = JsonConvert.DeserializeObject<CDSLPledgeResponse>(strResponseJson);
+                            dynamic objPledgeResponse = JsonConvert.DeserializeObject<CDSLPledgeResponse>(strResponseJson);
 
-                            if (pledgeresdtls != null && pledgeresdtls.pledgeresdtls != null)
+                            if (objPledgeResponse != null && objPledgeResponse.pledgeresdtls != null)
                             {
-                                objPledgeReqResp.Reqid = pledgeresdtls.pledgeresdtls.reqid;
-                                objPledgeReqResp.Resid = pledgeresdtls.pledgeresdtls.resid;
-                                objPledgeReqResp.Reserror = pledgeresdtls.pledgeresdtls.reserror;
-                                objPledgeReqResp.Reserrmsg = pledgeresdtls.pledgeresdtls.reserrmsg;
+                                objPledgeReqResp.Reqid = objPledgeResponse.pledgeresdtls.reqid;
+                                objPledgeReqResp.Resid = objPledgeResponse.pledgeresdtls.resid;
+                                objPledgeReqResp.Reserror = objPledgeResponse.pledgeresdtls.reserror;
+                                objPledgeReqResp.Reserrmsg = objPledgeResponse.pledgeresdtls.reserrmsg;
 
-                                if (pledgeresdtls.pledgeresdtls.isinresdtls != null && pledgeresdtls.pledgeresdtls.isinresdtls.Count != 0)
+                                if (objPledgeResponse.pledgeresdtls.isinresdtls != null && objPledgeResponse.pledgeresdtls.isinresdtls.Count != 0)
                                 {
-                                    strIsinResponseValue = GenericMethods.CreatePledgeRespDetailsXML(Constants.C_S_CDSL, (JArray.FromObject(pledgeresdtls.pledgeresdtls.isinresdtls)));
+                                    strIsinResponseValue = GenericMethods.CreatePledgeRespDetailsXML(Constants.C_S_CDSL, (JArray.FromObject(objPledgeResponse.pledgeresdtls.isinresdtls)));
                                 }
 
                                 // A resstatus of "0" means success for CDSL. Only in that case is
                                 // the depository's error message replaced by the fixed success
                                 // text.
-                                if (pledgeresdtls.pledgeresdtls.resstatus == "0")
+                                if (objPledgeResponse.pledgeresdtls.resstatus == "0")
                                 {
-                                    objPledgeReqResp.Resstatus = pledgeresdtls.pledgeresdtls.resstatus == "0" ? "Success" : "Failure";
-                                    if (pledgeresdtls.pledgeresdtls.resstatus == "0")
+                                    objPledgeReqResp.Resstatus = objPledgeResponse.pledgeresdtls.resstatus == "0" ? "Success" : "Failure";
+                                    if (objPledgeResponse.pledgeresdtls.resstatus == "0")
                                     {
                                         objPledgeReqResp.Reserrmsg = "order captured successfully";
                                     }
 
-                                    strBrokerOrderNo = "Your Pledge Request is <b><span class=\"green-text\"> Successful </span> </b> with <br> Internal Reference number: <b>" + pledgeresdtls.pledgeresdtls.reqid + "</b> and <br> Pledge Reference number: <b>" + pledgeresdtls.pledgeresdtls.resid + "</b>.";
+                                    strBrokerOrderNo = "Your Pledge Request is <b><span class=\"green-text\"> Successful </span> </b> with <br> Internal Reference number: <b>" + objPledgeResponse.pledgeresdtls.reqid + "</b> and <br> Pledge Reference number: <b>" + objPledgeResponse.pledgeresdtls.resid + "</b>.";
                                 }
                                 else
                                 {
                                     objPledgeReqResp.Resstatus = "Failure";
                                     // On failure, the HTML message for the page also replaces the
                                     // depository's error text in what is stored.
-                                    strBrokerOrderNo = objPledgeReqResp.Reserrmsg = "Your Pledge Request with <br> Internal Reference number: <b>" + pledgeresdtls.pledgeresdtls.reqid + "</b> is <b><span class=\"red-text\" > Failed </span></b> ";
+                                    strBrokerOrderNo = objPledgeReqResp.Reserrmsg = "Your Pledge Request with <br> Internal Reference number: <b>" + objPledgeResponse.pledgeresdtls.reqid + "</b> is <b><span class=\"red-text\" > Failed </span></b> ";
                                 }
                             }
                             else
@@ -127,38 +127,38 @@ namespace LORVETRO.PGBL.PledgeProcess
                     strResponseJson = strResponse;
                     objPledgeReqResp.Depository = Constants.C_S_NSDL;
 
-                    dynamic pledgeresdtls = JsonConvert.DeserializeObject(strResponse);
+                    dynamic objPledgeResponse = JsonConvert.DeserializeObject(strResponse);
 
-                    if (pledgeresdtls != null)
+                    if (objPledgeResponse != null)
                     {
                         objPledgeReqResp.Reqid = strRequestReference;
-                        objPledgeReqResp.Resid = pledgeresdtls.transactionRefNo;
-                        objPledgeReqResp.Reserror = pledgeresdtls.status;
-                        objPledgeReqResp.Reserrmsg = pledgeresdtls.description;
+                        objPledgeReqResp.Resid = objPledgeResponse.transactionRefNo;
+                        objPledgeReqResp.Reserror = objPledgeResponse.status;
+                        objPledgeReqResp.Reserrmsg = objPledgeResponse.description;
 
-                        if (pledgeresdtls.orderDtls != null)
+                        if (objPledgeResponse.orderDtls != null)
                         {
-                            objPledgeReqResp.BrokerOrderNo = pledgeresdtls.orderDtls.brokerOrderNo;
+                            objPledgeReqResp.BrokerOrderNo = objPledgeResponse.orderDtls.brokerOrderNo;
 
-                            if (pledgeresdtls.orderDtls.secDtls != null)
+                            if (objPledgeResponse.orderDtls.secDtls != null)
                             {
                                 // secDtls is serialized and parsed again into a JArray, so a value
                                 // that is not an array throws and is rethrown below.
-                                strIsinResponseValue = GenericMethods.CreatePledgeRespDetailsXML(Constants.C_S_NSDL, JArray.FromObject((JArray)JArray.Parse(pledgeresdtls.orderDtls.secDtls.ToString())));
+                                strIsinResponseValue = GenericMethods.CreatePledgeRespDetailsXML(Constants.C_S_NSDL, JArray.FromObject((JArray)JArray.Parse(objPledgeResponse.orderDtls.secDtls.ToString())));
                             }
                         }
 
                         // "00" is NSDL's success status. Any other status clears the broker order
                         // number and stores the reply's error field as the message.
-                        if (pledgeresdtls.status == "00")
+                        if (objPledgeResponse.status == "00")
                         {
-                            objPledgeReqResp.Resstatus = pledgeresdtls.status == "00" ? "Success" : "Failure";
+                            objPledgeReqResp.Resstatus = objPledgeResponse.status == "00" ? "Success" : "Failure";
                             objPledgeReqResp.Reserrmsg = "order captured successfully";
                         }
                         else
                         {
                             objPledgeReqResp.Resstatus = "Failure";
-                            objPledgeReqResp.Reserrmsg = pledgeresdtls.error;
+                            objPledgeReqResp.Reserrmsg = objPledgeResponse.error;
                             objPledgeReqResp.BrokerOrderNo = "";
                         }
                     }
@@ -293,7 +293,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // The user, and with it the queue path and manager version, is built from the
                 // first row only. All rows are sent under that user. An empty table throws here,
                 // and the exception is caught and logged.
-                User msobjUserPage = new User(dtClientDetails.Rows[0]["UserId"].ToString(), dtClientDetails.Rows[0]["GroupId"].ToString(), false, true, "", "");
+                User objUser = new User(dtClientDetails.Rows[0]["UserId"].ToString(), dtClientDetails.Rows[0]["GroupId"].ToString(), false, true, "", "");
 
                 for (int i = 0; i < dtClientDetails.Rows.Count; i++)
                 {
@@ -352,13 +352,13 @@ namespace LORVETRO.PGBL.PledgeProcess
                         pledgedObj.PledgedQty = TempDP;
 
 
-                        pledgedObj.SendDataToOMS(msobjUserPage.UserInfo.PGMsmqpath, msobjUserPage.ManagerVersion);
+                        pledgedObj.SendDataToOMS(objUser.UserInfo.PGMsmqpath, objUser.ManagerVersion);
                     }
                 }
             }
-            catch (Exception exxx)
+            catch (Exception ex)
             {
-                ErrorLog.WriteLog("ProcessPledgeResponse.cs", "Pledge Response Exceeption: ", exxx.ToString());
+                ErrorLog.WriteLog("ProcessPledgeResponse.cs", "Pledge Response Exceeption: ", ex.ToString());
             }
         }
 
@@ -374,7 +374,7 @@ namespace LORVETRO.PGBL.PledgeProcess
             try
             {
                 DataTable dtClientDetails = dtDetails;
-                User msobjUserPage = new User(dtClientDetails.Rows[0]["UserId"].ToString(), dtClientDetails.Rows[0]["GroupId"].ToString(), false, true, "", "");
+                User objUser = new User(dtClientDetails.Rows[0]["UserId"].ToString(), dtClientDetails.Rows[0]["GroupId"].ToString(), false, true, "", "");
 
                 for (int i = 0; i < dtClientDetails.Rows.Count; i++)
                 {
@@ -436,13 +436,13 @@ namespace LORVETRO.PGBL.PledgeProcess
 
                         // Each send overwrites the status, so an earlier failed row is hidden if a
                         // later row succeeds.
-                        bQtyUpdStatus = pledgedObj.SendDataToOMS(msobjUserPage.UserInfo.PGMsmqpath, msobjUserPage.ManagerVersion);
+                        bQtyUpdStatus = pledgedObj.SendDataToOMS(objUser.UserInfo.PGMsmqpath, objUser.ManagerVersion);
                     }
                 }
             }
-            catch (Exception exxx)
+            catch (Exception ex)
             {
-                ErrorLog.WriteLog("ProcessPledgeResponse.cs", "updatePledgeQuantityForAPI: ", exxx.ToString());
+                ErrorLog.WriteLog("ProcessPledgeResponse.cs", "updatePledgeQuantityForAPI: ", ex.ToString());
             }
             return bQtyUpdStatus;
         }
@@ -461,54 +461,54 @@ namespace LORVETRO.PGBL.PledgeProcess
             try
             {
 
-                List<CDSLPledgeInquiryISIN> dtPledgeInqResponse = objInqResponse.isinresdtls;
+                List<CDSLPledgeInquiryISIN> lstPledgeInqISIN = objInqResponse.isinresdtls;
 
                 XmlNode node = doc.CreateNode(XmlNodeType.XmlDeclaration, string.Empty, string.Empty);
                 doc.AppendChild(node);
 
                 XmlNode rootNode = doc.CreateNode(XmlNodeType.Element, "records", string.Empty);
 
-                for (int i = 0; i < dtPledgeInqResponse.Count; i++)
+                for (int i = 0; i < lstPledgeInqISIN.Count; i++)
                 {
 
-                    XmlNode pledgeinqist = doc.CreateNode(XmlNodeType.Element, "detail", string.Empty);
+                    XmlNode pledgeInqDetail = doc.CreateNode(XmlNodeType.Element, "detail", string.Empty);
 
                     XmlAttribute isin = doc.CreateAttribute("ISIN");
-                    isin.Value = dtPledgeInqResponse[i].isin;
+                    isin.Value = lstPledgeInqISIN[i].isin;
 
-                    pledgeinqist.Attributes.Append(isin);
+                    pledgeInqDetail.Attributes.Append(isin);
 
                     XmlAttribute qty = doc.CreateAttribute("Qty");
-                    qty.Value = dtPledgeInqResponse[i].quantity;
+                    qty.Value = lstPledgeInqISIN[i].quantity;
 
-                    pledgeinqist.Attributes.Append(qty);
+                    pledgeInqDetail.Attributes.Append(qty);
 
                     XmlAttribute psn = doc.CreateAttribute("IsinPSN");
-                    psn.Value = dtPledgeInqResponse[i].psn;
+                    psn.Value = lstPledgeInqISIN[i].psn;
 
-                    pledgeinqist.Attributes.Append(psn);
+                    pledgeInqDetail.Attributes.Append(psn);
 
                     XmlAttribute psnstatus = doc.CreateAttribute("IsinPSNStatus");
-                    psnstatus.Value = dtPledgeInqResponse[i].psnstatus;
+                    psnstatus.Value = lstPledgeInqISIN[i].psnstatus;
 
-                    pledgeinqist.Attributes.Append(psnstatus);
+                    pledgeInqDetail.Attributes.Append(psnstatus);
 
                     XmlAttribute reqstatus = doc.CreateAttribute("ReqStatus");
                     // Only a reqstatus of "0" counts as Success. Any other value, including null,
                     // is stored as Failure.
-                    reqstatus.Value = dtPledgeInqResponse[i].reqstatus == "0" ? "Success" : "Failure";
+                    reqstatus.Value = lstPledgeInqISIN[i].reqstatus == "0" ? "Success" : "Failure";
 
-                    pledgeinqist.Attributes.Append(reqstatus);
+                    pledgeInqDetail.Attributes.Append(reqstatus);
 
                     XmlAttribute errorcode = doc.CreateAttribute("ErrorCode");
-                    errorcode.Value = dtPledgeInqResponse[i].errorcode;
+                    errorcode.Value = lstPledgeInqISIN[i].errorcode;
 
-                    pledgeinqist.Attributes.Append(errorcode);
+                    pledgeInqDetail.Attributes.Append(errorcode);
 
                     XmlAttribute errormsg = doc.CreateAttribute("ErrorMsg");
-                    errormsg.Value = dtPledgeInqResponse[i].errormsg;
+                    errormsg.Value = lstPledgeInqISIN[i].errormsg;
 
-                    pledgeinqist.Attributes.Append(errormsg);
+                    pledgeInqDetail.Attributes.Append(errormsg);
 
                     XmlAttribute resTime = doc.CreateAttribute("ResTime");
                     // restime must be exactly ddMMyyyyHHmmss. For example, 05032024143000 becomes
@@ -516,14 +516,14 @@ namespace LORVETRO.PGBL.PledgeProcess
                     // an empty string for the whole document.
                     resTime.Value = DateTime.ParseExact(objInqResponse.restime, "ddMMyyyyHHmmss", null).ToString("yyyyMMdd HH:mm:ss");
 
-                    pledgeinqist.Attributes.Append(resTime);
+                    pledgeInqDetail.Attributes.Append(resTime);
 
                     XmlAttribute txnrefNo = doc.CreateAttribute("TxnRefNo");
-                    txnrefNo.Value = dtPledgeInqResponse[i].isinresid;
+                    txnrefNo.Value = lstPledgeInqISIN[i].isinresid;
 
-                    pledgeinqist.Attributes.Append(txnrefNo);
+                    pledgeInqDetail.Attributes.Append(txnrefNo);
 
-                    rootNode.AppendChild(pledgeinqist);
+                    rootNode.AppendChild(pledgeInqDetail);
 
                 }
 
@@ -551,9 +551,9 @@ namespace LORVETRO.PGBL.PledgeProcess
             try
             {
 
-                List<bool> myBools = new List<bool>();
+                List<bool> lstSendStatus = new List<bool>();
 
-                User msobjUserPage = new User(dtUnpledge.Rows[0]["UserId"].ToString(), dtUnpledge.Rows[0]["GroupId"].ToString(), false, true, "", "");
+                User objUser = new User(dtUnpledge.Rows[0]["UserId"].ToString(), dtUnpledge.Rows[0]["GroupId"].ToString(), false, true, "", "");
                 for (int i = 0; i < dtUnpledge.Rows.Count; i++)
                 {
                     // The ISIN is put inside a DataTable filter string, so single quotes are
@@ -597,13 +597,13 @@ namespace LORVETRO.PGBL.PledgeProcess
                         // Only the first matching reference number is used, even if several rows
                         // share the ISIN.
                         pledgedObj.UnpledgeReqId = Convert.ToInt32(dr[0]["nRefNum"]);
-                        myBools.Add(pledgedObj.SendDataToOMS(msobjUserPage.UserInfo.PGMsmqpath, msobjUserPage.ManagerVersion));
+                        lstSendStatus.Add(pledgedObj.SendDataToOMS(objUser.UserInfo.PGMsmqpath, objUser.ManagerVersion));
                     }
                 }
 
                 // All() on an empty list is true. If no ISIN matched, the method reports success
                 // without sending anything.
-                bStatus = myBools.All(c => c);
+                bStatus = lstSendStatus.All(c => c);
             }
             catch (Exception ex)
             {
