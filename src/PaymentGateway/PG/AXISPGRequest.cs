@@ -117,7 +117,7 @@ namespace LORVETRO.PaymentGateway.PG
                     pPGStruct.MessageCode = PGConfigManager.PG_AXIS_FUND_RELEASE_REQUEST_ID;
                 }
 
-                pPGStruct.UserId = strUserId; ;
+                pPGStruct.UserId = strUserId;
                 pPGStruct.GroupId = strGroupId;
                 // The amount is zero-padded on the left to 16 characters, for example 1500.5
                 // becomes "00000000001500.5"; a longer string is not cut and so spills past the
@@ -169,7 +169,7 @@ namespace LORVETRO.PaymentGateway.PG
                     pPGStruct.MessageCode = PGConfigManager.PG_AXIS_FUND_RELEASE_REQUEST_ID;
                 }
 
-                pPGStruct.UserId = strUserId; ;
+                pPGStruct.UserId = strUserId;
                 pPGStruct.GroupId = strGroupId;
                 pPGStruct.Amount = dblBlockedAmt.ToString().PadLeft(16, '0');
                 pPGStruct.TransactionId = strTxnRefNo;

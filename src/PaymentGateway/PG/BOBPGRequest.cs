@@ -104,7 +104,7 @@ namespace LORVETRO.PaymentGateway.PG
                     pPGStruct.MessageCode = PGConfigManager.PG_BOB_FUND_RELEASE_REQUEST_ID;
                 }
 
-                pPGStruct.UserId = strUserId; ;
+                pPGStruct.UserId = strUserId;
                 pPGStruct.GroupId = strGroupId;
                 // The amount is left-padded with zeros to 16 characters to fill the amount slot,
                 // for example 250 becomes "0000000000000250".
