@@ -135,7 +135,6 @@ namespace LORVETRO.PGBL.PledgeProcess
             {
                 Int32 iMsgLength = 30007;
                 Int32 iListCollType = 1173;
-                string strErrorPosition = strReplace;
                 Int32 iScripQty = 0;
                 string strNonStd = "Y";
                 int isScripIBLEligible = 0;
@@ -169,7 +168,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 // message is not built and SendDataToOMS returns false.
                 byte[] bDAManagerId = System.Text.Encoding.ASCII.GetBytes(ManagerId);//15                
                 // strReplace must parse as an integer. SendDataToOMS passes "0", "1", "3" or "4".
-                byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strErrorPosition));
+                byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strReplace));
                 byte[] bDAAlphaChar = System.Text.Encoding.ASCII.GetBytes(AlphaChar);//3  
                 byte[] bDAMsgCode = System.BitConverter.GetBytes(System.Convert.ToInt16(MsgCode));
                 byte[] bDAMsgLen = System.BitConverter.GetBytes(System.Convert.ToInt16(ErrorCode));
@@ -324,7 +323,6 @@ namespace LORVETRO.PGBL.PledgeProcess
                 Int32 iMsgLength = 30007;
                 Int32 iListCollType = 1173;
                 string strManagerIp = "172.25.104.113";
-                string strErrorPosition = strReplace;
                 string strAlphaChar = "";
                 Int16 iMsgCode = 30317;
                 Int16 iErrorCode1 = 1; //v_cmd_err_code_1
@@ -363,7 +361,7 @@ namespace LORVETRO.PGBL.PledgeProcess
                 byte[] bDAErrCode = System.BitConverter.GetBytes(iErrorCode);
 
                 byte[] bDAManagerId = System.Text.Encoding.ASCII.GetBytes(strManagerIp);//15                
-                byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strErrorPosition));
+                byte[] bEXErrorPosition = System.BitConverter.GetBytes(System.Convert.ToInt32(strReplace));
                 byte[] bDAAlphaChar = System.Text.Encoding.ASCII.GetBytes(strAlphaChar);//3  
                 byte[] bDAMsgCode = System.BitConverter.GetBytes(iMsgCode);
                 byte[] bDAMsgLen = System.BitConverter.GetBytes(iErrorCode1);

@@ -32,7 +32,6 @@ namespace LORVETRO.PGBL.PledgeProcess
             string Response = string.Empty;
             string strResKey = string.Empty;
             string strResponseJson = string.Empty;
-            string reqRefNo = string.Empty;
 
             Database db = DatabaseFactory.CreateDatabase(GenericConfigManager.WEBADMIN_CONN_STRING, true);
 
@@ -51,7 +50,6 @@ namespace LORVETRO.PGBL.PledgeProcess
             {
                 if (strDepository == Constants.C_S_CDSL)
                 {
-                    reqRefNo = nvc["reqid"];
                     Response = nvc["pledgeresdtls"];
 
                     // With no CDSL key configured, nothing is parsed and the reply is still
